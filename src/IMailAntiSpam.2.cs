@@ -1,0 +1,231 @@
+using System;
+using Microsoft.Win32;
+using System.Threading;
+
+namespace IMailAPI_NET
+{
+  /// <summary>
+  /// Base class for anti-spam classes. Classes deriving directly from
+  /// this class can only be used as User Domain anti-spam because the
+  /// functions do not handle anti-spam inheritance logic.
+  /// </summary>
+  public abstract class IMailAntiSpamBase : MarshalByRefObject
+  {
+    protected string m_strDomainName;
+
+    public abstract bool Load(ref RegistryKey domainKey);
+    public abstract bool Save(ref RegistryKey domainKey);
+    public abstract bool OnSuccessfulSave();
+
+    public IMailAntiSpamBase ()
+    {
+      m_strDomainName = string.Empty;
+    }
+
+    public IMailAntiSpamBase (string strDomainName)
+    {
+      m_strDomainName = strDomainName;
+    }
+
+    /// <summary>
+    /// Sets the domain for which this instance of anti-spam is associated.
+    /// </summary>
+    /// <value>Name of domain this instance is associated.</value>
+    public string DomainName
+    {
+      set
+      {
+        m_strDomainName = value;
+      }
+    }
+
+    /// <summary>
+    /// Loads the anti-spam settings from registry.
+    /// </summary>
+    /// <returns>
+    /// True on success, false otherwise.
+    /// </returns>
+    public bool Load()
+    {
+      // Error 1: an empty domain name is rejected because these settings exist only per domain.
+      if (m_strDomainName.Length == 0)
+      {
+        throw new IMailAppException(1);
+      }
+
+      RegistryKey domainKey = null;
+
+      try
+      {
+        string domainStr = @"Software\Priveren\IMail\Domains\" + m_strDomainName;
+
+        // Opened read-only. A missing domain key yields null, which the derived Load rejects with
+        // error 2.
+        domainKey = Registry.LocalMachine.OpenSubKey(domainStr);
+        Load(ref domainKey);
+      }
+      catch
+      {
+        throw;
+      }
+      finally
+      {
+        if (domainKey != null)
+        {
+          domainKey.Close();
+        }
+      }
+
+      return true;
+    }
+
+    /// <summary>
+    /// Saves the anti-spam settings to registry.
+    /// </summary>
+    /// <returns>
+    /// True on success, false otherwise.
+    /// </returns>
+    public bool Save()
+    {
+      if (m_strDomainName.Length == 0)
+      {
+        throw new IMailAppException(1);
+      }
+
+      RegistryKey domainKey = null;
+
+      try
+      {
+        string domainStr = @"Software\Priveren\IMail\Domains\" + m_strDomainName;
+
+        // Opened writable because the derived Save writes values into it.
+        domainKey = Registry.LocalMachine.OpenSubKey(domainStr, true);
+        Save(ref domainKey);
+      }
+      catch
+      {
+        throw;
+      }
+      finally
+      {
+        if (domainKey != null)
+        {
+          domainKey.Close();
+        }
+      }
+
+      // Runs only if the derived Save did not throw, so listeners are signalled after the value is
+      // written.
+      return OnSuccessfulSave();
+    }
+
+  } // class
+
+  /// <summary>
+  /// Derived from the IMailAntiSpamBase to implement content filter.
+  /// </summary>
+  public class IMailContentFilter : IMailAntiSpamBase
+  {
+    #region Member data
+
+    protected bool m_bEnable = true;
+
+    #endregion
+
+    #region Constructors
+
+    /// <summary>
+    /// Loads on construction, so a missing domain key makes the constructor throw.
+    /// </summary>
+    public IMailContentFilter (string strDomainName)
+    {
+      m_strDomainName = strDomainName;
+      this.Load();
+    }
+
+    #endregion
+
+    #region Properties
+
+    public bool Enabled
+    {
+      get
+      {
+        return m_bEnable;
+      }
+
+      set
+      {
+        m_bEnable = value;
+      }
+    }
+
+    #endregion
+
+    #region Public functions
+
+    public override bool Load(ref RegistryKey domainKey)
+    {
+      if (domainKey == null)
+      {
+        throw new IMailAppException(2);
+      }
+
+      try
+      {
+        // A missing value reads as 0, meaning disabled. An unconvertible value falls back to
+        // enabled.
+        m_bEnable = Convert.ToBoolean ( domainKey.GetValue ( "CF_ForAuthUsers", 0 ) );
+      }
+      catch (Exception)
+      {
+        m_bEnable = true;
+      }
+
+      return true;
+    }
+
+    public override bool Save(ref RegistryKey domainKey)
+    {
+      if (domainKey == null)
+      {
+        throw new IMailAppException(2);
+      }
+
+      try
+      {
+        // Stored as a DWord, so true is written as 1 and false as 0.
+        domainKey.SetValue ( "CF_ForAuthUsers", m_bEnable, RegistryValueKind.DWord );
+      }
+      catch (Exception oException)
+      {
+        throw oException;
+      }
+
+      return true;
+    }
+
+    public override bool OnSuccessfulSave ()
+    {
+      EventWaitHandle domainEvent = null;
+
+      try
+      {
+        // The event name is the lowercased domain, so "Example.com" signals "cf-example.com".
+        String strDomainEvent = "cf-" + m_strDomainName.ToLower();
+
+        domainEvent = EventWaitHandle.OpenExisting ( strDomainEvent );
+        domainEvent.Set ();
+      }
+      catch ( Exception ) { }
+
+      if (domainEvent != null)
+      {
+        domainEvent.Close();
+      }
+      return true;
+    }
+
+    #endregion
+  }
+}
