@@ -11,6 +11,16 @@ namespace IMailAPI_NET
 		protected string m_strError;
 
 		/// <summary>
+		/// Errors thrown by number; each takes the ErrorCode constant that names it.
+		/// </summary>
+		public enum Errors
+		{
+			AppNotInstalled = ErrorCode.NoTopDir,
+			ConfigMissing = ErrorCode.NoStarEngineConfig,
+			ServiceSettingsFail = ErrorCode.StarEngineConfigErr
+		}
+
+		/// <summary>
 		/// Constructor of IMailAppException.
 		/// </summary>
 		/// <param name="nError">Number of error</param>

@@ -156,7 +156,7 @@ namespace IMailAPI_NET
         {
             get
             {
-                string strRet = (string)Registry.GetValue(strKey, "usersdir", string.Empty);
+                string strRet = (string)Registry.GetValue(strKey, "UsersDir", string.Empty);
                 return strRet;
             }
             set
@@ -169,7 +169,7 @@ namespace IMailAPI_NET
         {
             get
             {
-                string strRet = (string)Registry.GetValue(strKey, "Webdir", string.Empty);
+                string strRet = (string)Registry.GetValue(strKey, "WebDir", string.Empty);
                 return strRet;
             }
             set

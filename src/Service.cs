@@ -21,11 +21,11 @@ namespace IMailAPI_NET
         protected ServiceController myController;
 
         /// <summary>
-        /// Paths are written in the full "hkey_local_machine\..." form because the static
+        /// Paths are written in the full "HKEY_LOCAL_MACHINE\..." form because the static
         /// Registry.GetValue and SetValue need the root hive name.
         /// </summary>
-        protected string strBaseRegKey = @"hkey_local_machine\system\currentcontrolset\services\";
-        protected string strGlobalRegKey = @"hkey_local_machine\software\priveren\imail\global";
+        protected string strBaseRegKey = @"HKEY_LOCAL_MACHINE\system\currentcontrolset\services\";
+        protected string strGlobalRegKey = @"HKEY_LOCAL_MACHINE\software\priveren\imail\global";
         /// <summary>
         /// Empty means the service has no key of its own; Version then returns an empty string.
         /// </summary>
