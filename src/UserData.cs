@@ -372,8 +372,8 @@ namespace IMailAPI_NET
                 // match C:\Users\bobby\x.inf. Any exception from path resolution counts as
                 // outside.
                 string strBase = Path.GetFullPath(this.UserDir + '\\');
-                if (!strBase.EndsWith("\\"))
-                    strBase += "\\";
+                if (!strBase.EndsWith(Path.DirectorySeparatorChar.ToString()))
+                    strBase += Path.DirectorySeparatorChar;
                 return Path.GetFullPath(strPath).StartsWith(strBase, StringComparison.OrdinalIgnoreCase);
             }
             catch
