@@ -55,7 +55,7 @@ namespace IMailAPI_NET{
 			strFullPath = string.Copy(strPath);
 			strRelativePath = string.Empty;
 			// Strip down the name from the path
-			int nCharPos = strFullPath.LastIndexOf('\\');
+			int nCharPos = strFullPath.LastIndexOfAny(new char[] {'\\', '/'});
 			string strMbxName;
 			if (nCharPos >= 0){
 				++nCharPos;
@@ -82,7 +82,7 @@ namespace IMailAPI_NET{
 
 			// Strip down the name from the path
 			string strMbxName;
-			int nCharPos = strFullPath.LastIndexOf('\\');
+			int nCharPos = strFullPath.LastIndexOfAny(new char[] {'\\', '/'});
 			if (nCharPos >= 0){
 				++nCharPos;
 				strMbxName = strFullPath.Substring(nCharPos);
@@ -195,7 +195,7 @@ namespace IMailAPI_NET{
 		public uint AddMessage(StringBuilder strMsg){
 			uint lID = 0;
 			string strMsgFile = strFullPath;
-			int nSlashPos = strMsgFile.LastIndexOf('\\');
+			int nSlashPos = strMsgFile.LastIndexOfAny(new char[] {'\\', '/'});
 			// A path with no backslash, or one only at position 0, places the temporary file at
 			// the root.
 			if (nSlashPos > 0)
@@ -277,7 +277,7 @@ namespace IMailAPI_NET{
 			bool bResult = false;
 
 			// Get a new name out of path
-			int nCharPos = strNewName.LastIndexOf('\\');
+			int nCharPos = strNewName.LastIndexOfAny(new char[] {'\\', '/'});
 			if (nCharPos >= 0)
 				strNewName = strNewName.Substring(nCharPos+1);
 			nCharPos = strNewName.LastIndexOf('.');
@@ -286,7 +286,7 @@ namespace IMailAPI_NET{
 			strNewName += ".mbx";
 
 			string strNewPath = strFullPath;
-			nCharPos = strNewPath.LastIndexOf('\\');
+			nCharPos = strNewPath.LastIndexOfAny(new char[] {'\\', '/'});
 			if (nCharPos >= 0)
 				strNewPath = strNewPath.Substring(0, nCharPos+1) + strNewName;
 			else
@@ -312,7 +312,7 @@ namespace IMailAPI_NET{
 				bResult = true;
 				strFullPath = strNewPath;
 				// The relative path keeps its directory part and takes the new file name.
-				nCharPos	= strRelativePath.LastIndexOf('\\');
+				nCharPos	= strRelativePath.LastIndexOfAny(new char[] {'\\', '/'});
 				if (nCharPos >= 0)
 					strRelativePath = strRelativePath.Substring(0, nCharPos+1) + strNewName;
 				else

@@ -77,7 +77,7 @@ namespace IMailAPI_NET
 				Mailbox cOld = (Mailbox) MbxArray[nIndex];
 				// The directory that holds the .mbx, .uid and .xml files, taken from the mailbox's
 				// full path.
-				nSlash = cOld.FullPath.LastIndexOf('\\');
+				nSlash = cOld.FullPath.LastIndexOfAny(new char[] {'\\', '/'});
 				if(nSlash >=0)
 				{
 					strOldDir = cOld.FullPath.Substring(0,nSlash);
@@ -331,13 +331,12 @@ namespace IMailAPI_NET
 			{
 				strName = strName.Substring(0,nFileID);
 			}
-			strName = strName + ".mbx";
-			// Adds a leading '\' so that it matches RelativePath values built with a
-			// trailing-separator base.
-			if(strName[0] != '\\') strName = '\\' + strName;
+			// A leading separator is ignored on both sides, since relative paths are built with
+			// one or without, as the constructor's base ends.
+			strName = (strName + ".mbx").TrimStart('\\', '/');
 			foreach(Mailbox cTmpMbx in MbxArray)
 			{
-				if(String.Compare(cTmpMbx.RelativePath,strName,true) == 0)	
+				if(String.Compare(cTmpMbx.RelativePath.TrimStart('\\', '/'),strName,true) == 0)	
 				{
 					return cTmpMbx;
 				}
@@ -352,12 +351,11 @@ namespace IMailAPI_NET
 				{
 					strName = strName.Substring(0,nFileID);
 				}
-				strName = strName + ".mbx";
+				strName = (strName + ".mbx").TrimStart('\\', '/');
 				int i = 0;
-				if(strName[0] != '\\') strName = '\\' + strName;
 				foreach(Mailbox cTmpMbx in MbxArray)
 				{
-					if(String.Compare(cTmpMbx.RelativePath,strName,true) == 0)
+					if(String.Compare(cTmpMbx.RelativePath.TrimStart('\\', '/'),strName,true) == 0)
 					{
 						return i;
 					}
@@ -369,10 +367,10 @@ namespace IMailAPI_NET
 		private bool IsInsideBase(string strTarget)
 		{
 			try{
-				// An empty base falls back to the root of the current drive. Both paths end in '\'
-				// so "C:\a" does not count as inside "C:\ab".
-				string strBase = Path.GetFullPath((strPath == null || strPath.Length == 0) ? "\\" : strPath).TrimEnd('\\') + '\\';
-				string strFull = Path.GetFullPath(strTarget).TrimEnd('\\') + '\\';
+				// An empty base falls back to the root of the current drive. Both paths end in the
+				// directory separator so "C:\a" does not count as inside "C:\ab".
+				string strBase = Path.GetFullPath((strPath == null || strPath.Length == 0) ? "\\" : strPath).TrimEnd('\\', Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+				string strFull = Path.GetFullPath(strTarget).TrimEnd('\\', Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
 				return strFull.StartsWith(strBase, StringComparison.OrdinalIgnoreCase);
 			}catch{
 				return false;
@@ -394,10 +392,8 @@ namespace IMailAPI_NET
 
 		private string RenameInboxMailbox(string strFile)
 		{
-			// The new name is built in lower case, so the renamed file's case can change.
-			string strLowerFile = strFile.ToLower();
-			int nFileID = strLowerFile.LastIndexOf(".mbx");
-			strLowerFile = strLowerFile.Substring(0,nFileID);
+			// The new name keeps the path as it is and drops the ".mbx", matched in any case.
+			string strLowerFile = strFile.Substring(0,strFile.ToLower().LastIndexOf(".mbx"));
 			bool bFoundName = false;
 			int i=1;
 			while(bFoundName == false)
@@ -411,7 +407,7 @@ namespace IMailAPI_NET
 				else
 				{
 					bFoundName = true;
-					Mailbox cMbx = new Mailbox(strLowerFile);
+					Mailbox cMbx = new Mailbox(strFile);
 					if(cMbx!=null){
 						cMbx.Rename(strNewFile);
 					}
@@ -452,7 +448,7 @@ namespace IMailAPI_NET
 				// An "inbox" folder belongs to main.mbx in the same directory, not to inbox.mbx.
 				if(String.Compare(MyDir.Name,"inbox",true)==0)
 				{
-					nLast = strMbxPath.LastIndexOf('\\');
+					nLast = strMbxPath.LastIndexOfAny(new char[] {'\\', '/'});
 					if(nLast > 0)
 					{
 						strMbxPath = strMbxPath.Substring(0,nLast+1);
