@@ -24,7 +24,7 @@ namespace IMailAPI_NET
         private ArrayList array = new ArrayList();
 
         // registry path within HKEY_LOCAL_MACHINE
-        private string RegKey = "hkey_local_machine\\software\\priveren\\imail\\domains\\";
+        private string RegKey = "HKEY_LOCAL_MACHINE\\software\\priveren\\imail\\domains\\";
         /// <summary>
         /// Full path including the hive name, as Registry.GetValue and Registry.SetValue require;
         /// Delete uses its own path relative to Registry.LocalMachine instead.

@@ -26,10 +26,10 @@ namespace IMailAPI_NET
             Load();
         }
 
-        string KeyStart = "hkey_local_machine\\software\\ipswitch\\imail\\domains\\";
+        string KeyStart = "HKEY_LOCAL_MACHINE\\software\\priveren\\imail\\domains\\";
         string KeyEnd = "\\_lists";
 
-        string HiveStart = "software\\ipswitch\\imail\\domains\\";
+        string HiveStart = "software\\priveren\\imail\\domains\\";
 
         private string strDigestHeader = "";
         private string strDigestTrailer = "";
@@ -247,8 +247,8 @@ namespace IMailAPI_NET
                 String strLine;
 
                 StreamReader Input;
-                // Each text file is read line by line and appended with no separator, so line
-                // breaks are dropped. A file holding "a" and "b" on two lines loads as "ab".
+                // Each text file is read line by line, the lines joined by "\r\n". A file holding
+                // "a" and "b" on two lines loads as "a\r\nb"; the final line break is dropped.
                 Input = File.OpenText(strHeaderFile);
                 StringBuilder SB = new StringBuilder();
                 
@@ -256,7 +256,7 @@ namespace IMailAPI_NET
                 {
                     while ((strLine=Input.ReadLine()) != null)
                     {
-                        SB.Append(strLine);
+                        SB.Append(SB.Length > 0 ? "\r\n" : "").Append(strLine);
                     }
                     Input.Close();
                 }
@@ -279,7 +279,7 @@ namespace IMailAPI_NET
                 {
                     while ((strLine=Input.ReadLine()) != null)
                     {
-                        SB.Append(strLine);
+                        SB.Append(SB.Length > 0 ? "\r\n" : "").Append(strLine);
                     }
                     Input.Close();
                 }
@@ -302,7 +302,7 @@ namespace IMailAPI_NET
                 {
                     while ((strLine=Input.ReadLine()) != null)
                     {
-                        SB.Append(strLine);
+                        SB.Append(SB.Length > 0 ? "\r\n" : "").Append(strLine);
                     }
                     Input.Close();
                 }
@@ -325,7 +325,7 @@ namespace IMailAPI_NET
                 {
                     while ((strLine = Input.ReadLine()) != null)
                     {
-                        SB.Append(strLine);
+                        SB.Append(SB.Length > 0 ? "\r\n" : "").Append(strLine);
                     }
                     Input.Close();
                 }
@@ -348,7 +348,7 @@ namespace IMailAPI_NET
                 {
                     while ((strLine = Input.ReadLine()) != null)
                     {
-                        SB.Append(strLine);
+                        SB.Append(SB.Length > 0 ? "\r\n" : "").Append(strLine);
                     }
                     Input.Close();
                 }
@@ -371,7 +371,7 @@ namespace IMailAPI_NET
                 {
                     while ((strLine = Input.ReadLine()) != null)
                     {
-                        SB.Append(strLine);
+                        SB.Append(SB.Length > 0 ? "\r\n" : "").Append(strLine);
                     }
                     Input.Close();
                 }
@@ -394,7 +394,7 @@ namespace IMailAPI_NET
                 {
                     while ((strLine = Input.ReadLine()) != null)
                     {
-                        SB.Append(strLine);
+                        SB.Append(SB.Length > 0 ? "\r\n" : "").Append(strLine);
                     }
                     Input.Close();
                 }
@@ -417,7 +417,7 @@ namespace IMailAPI_NET
                 {
                     while ((strLine = Input.ReadLine()) != null)
                     {
-                        SB.Append(strLine);
+                        SB.Append(SB.Length > 0 ? "\r\n" : "").Append(strLine);
                     }
                     Input.Close();
                 }
@@ -440,7 +440,7 @@ namespace IMailAPI_NET
                 {
                     while ((strLine = Input.ReadLine()) != null)
                     {
-                        SB.Append(strLine);
+                        SB.Append(SB.Length > 0 ? "\r\n" : "").Append(strLine);
                     }
                     Input.Close();
                 }
@@ -463,7 +463,7 @@ namespace IMailAPI_NET
                 {
                     while ((strLine = Input.ReadLine()) != null)
                     {
-                        SB.Append(strLine);
+                        SB.Append(SB.Length > 0 ? "\r\n" : "").Append(strLine);
                     }
                     Input.Close();
                 }
@@ -609,8 +609,8 @@ namespace IMailAPI_NET
             Registry.SetValue(strKey, "EnableAuthPosters", bEnableAuthPosters, RegistryValueKind.DWord);
             Registry.SetValue(strKey, "EnableDigest", bEnableDigest, RegistryValueKind.DWord);
             Registry.SetValue(strKey, "EnableDigestHeader", bEnableDigestHeader, RegistryValueKind.DWord);
-            Registry.SetValue(strKey, "EnabledigestSeparator", bEnableDigestSeparator, RegistryValueKind.DWord);
-            Registry.SetValue(strKey, "EnabledigestTrailer", bEnableDigestTrailer, RegistryValueKind.DWord);
+            Registry.SetValue(strKey, "EnableDigestSeparator", bEnableDigestSeparator, RegistryValueKind.DWord);
+            Registry.SetValue(strKey, "EnableDigestTrailer", bEnableDigestTrailer, RegistryValueKind.DWord);
             Registry.SetValue(strKey, "EnableHeader", bEnableHeader, RegistryValueKind.DWord);
             Registry.SetValue(strKey, "EnableHeadersTrailersForDigestPostings", bEnableHeadersTrialersDigestPosting, RegistryValueKind.DWord);
             Registry.SetValue(strKey, "EnableSubjectMods", bEnableSubjectMods, RegistryValueKind.DWord);
@@ -1040,7 +1040,7 @@ namespace IMailAPI_NET
             if (strName == null)
                 return;
 
-            string strHive="software\\ipswitch\\imail\\domains\\";
+            string strHive="software\\priveren\\imail\\domains\\";
             string strKeyEnd="\\_lists";
 
             RegistryKey HKLM;

@@ -12,7 +12,7 @@ namespace IMailAPI_NET
     /// </summary>
     public class ListSettings : System.MarshalByRefObject
     {
-        private string KeyStart = "hkey_local_machine\\software\\priveren\\imail\\domains\\";
+        private string KeyStart = "HKEY_LOCAL_MACHINE\\software\\priveren\\imail\\domains\\";
         private string KeyEnd = "\\_lists";
         private string strDomain;
         private string DefListOwner;

@@ -52,13 +52,13 @@ namespace IMailAPI_NET
             IPAddress[] ia = Dns.GetHostAddresses("");
             ArrayList alList = new ArrayList();
 
-            // An address is offered only when no domain key named after it holds an "official"
+            // An address is offered only when no domain key named after it holds an "Official"
             // value, so addresses already bound to a domain are left out.
             foreach (IPAddress tmp in ia)
             {
                 // Registry.GetValue returns null both when the key is missing and when the value
                 // is missing, so either case counts as available.
-                if (Registry.GetValue((@"Hkey_Local_Machine\software\priveren\imail\domains\" + tmp.ToString()), "official", null) == null)
+                if (Registry.GetValue((@"HKEY_LOCAL_MACHINE\software\priveren\imail\domains\" + tmp.ToString()), "Official", null) == null)
                 {
                     alList.Add(tmp.ToString());
                 }
