@@ -51,7 +51,7 @@ namespace IMailAPI_NET
       string strTopDir = String.Empty;
       try
       {
-        strTopDir = iKey.GetValue( "TopDir", String.Empty ).ToString();
+        strTopDir = iKey.GetValue( "topdir", String.Empty ).ToString();
       }
       catch( Exception )
       {
@@ -106,7 +106,7 @@ namespace IMailAPI_NET
     public string ProxyNamePort
     {
         get { return m_strProxyName + ":" + m_lProxyPort; }
-        set { m_strProxyName = value; }
+        set { _GetNameAndPort( value, ref m_strProxyName, ref m_lProxyPort ); }
     }
 
     /// <summary>

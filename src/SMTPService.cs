@@ -219,11 +219,10 @@ namespace IMailAPI_NET
                 StringBuilder sb = new StringBuilder();
                 if (sr != null) 
                 {
-                    // Lines are appended with no separator, so a file read here ends up as one
-                    // string without line breaks.
+                    // Lines are joined by "\r\n"; the final line break is dropped.
                     while ((line=sr.ReadLine()) != null) 
                     {
-                        sb.Append(line);
+                        sb.Append(sb.Length > 0 ? "\r\n" : "").Append(line);
                     }
                     sr.Close();
                 }
@@ -241,7 +240,7 @@ namespace IMailAPI_NET
                 {
                     while ((line=sr.ReadLine()) != null) 
                     {
-                        sb.Append(line);
+                        sb.Append(sb.Length > 0 ? "\r\n" : "").Append(line);
                     }
                     sr.Close();
                 }
@@ -326,8 +325,7 @@ namespace IMailAPI_NET
             // one behind. A missing file is then read back as an empty list by Load.
             if (strKillList.Trim().Length > 0)
             {
-                // File.CreateText replaces any existing file, so the whole list is rewritten as a
-                // single line.
+                // File.CreateText replaces any existing file, so the whole list is rewritten.
                 StreamWriter sw = File.CreateText(strKillFile);
                 if (sw != null)
                 {
@@ -369,8 +367,8 @@ namespace IMailAPI_NET
             if (RelayAddresses.Count > 0)
                 RelayAddresses.Save();
             else
-                if (File.Exists(strAcceptFile))
-                    File.Delete(strAcceptFile);
+                if (File.Exists(strAddressFile))
+                    File.Delete(strAddressFile);
                         
         }
         

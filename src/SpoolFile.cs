@@ -339,6 +339,8 @@ namespace IMailAPI_NET
 
 		public void Delete()
 		{
+			// The body file is named inside the queue file, so it is read first.
+			Load();
 			try
 			{
 				File.Delete(strPath);
