@@ -94,8 +94,12 @@ namespace IMailAPI_NET
 					m_lUse = (int)domainKey.GetValue("PF_Use", 2);
 				else
 				{
-					domainKey.DeleteValue("PF_Enabled");
-					domainKey.SetValue("PF_Use", m_lUse);
+					// The key given here is read-only, so the move goes through a writable one.
+					using (RegistryKey rwKey = Registry.LocalMachine.OpenSubKey(@"Software\Priveren\IMail\Domains\" + m_strDomainName, true))
+					{
+						rwKey.DeleteValue("PF_Enabled");
+						rwKey.SetValue("PF_Use", m_lUse);
+					}
 				}
 			}
 			catch (Exception)

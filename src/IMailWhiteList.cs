@@ -78,8 +78,12 @@
           {
             // migrate the old value to the new name
             m_bCFOnly = Convert.ToBoolean(nOldCFOnly);
-            domainKey.DeleteValue("CF_Only");
-            domainKey.SetValue("WL_CFOnly", m_bCFOnly, RegistryValueKind.DWord);
+            // The key given here is read-only, so the move goes through a writable one.
+            using (RegistryKey rwKey = Registry.LocalMachine.OpenSubKey(@"Software\Priveren\IMail\Domains\" + m_strDomainName, true))
+            {
+              rwKey.DeleteValue("CF_Only");
+              rwKey.SetValue("WL_CFOnly", m_bCFOnly, RegistryValueKind.DWord);
+            }
           }
         }
         catch(Exception)

@@ -518,8 +518,11 @@ namespace IMailAPI_NET{
 				if (m_lUse == -1)
 					m_lUse = (Int32)domainKey.GetValue("SF_Use", 2);
 				else{
-					domainKey.DeleteValue("SF_Enabled");
-					domainKey.SetValue("SF_Use", m_lUse);
+					// The key given here is read-only, so the move goes through a writable one.
+					using (RegistryKey rwKey = Registry.LocalMachine.OpenSubKey(@"Software\Priveren\IMail\Domains\" + m_strDomainName, true)){
+						rwKey.DeleteValue("SF_Enabled");
+						rwKey.SetValue("SF_Use", m_lUse);
+					}
 				}
 			}
 			catch(Exception){m_lUse = 2;}
