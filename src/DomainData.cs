@@ -336,6 +336,10 @@
           bChangedIP = false;
         }
 
+        // A new host has no older name or address to move, so its changes are settled here.
+        if(bNew)
+          bChangedHost = bChangedIP = false;
+
         // New hosts get a fresh unique virtual name here, because the blocks above skip new hosts.
         if( bNew && 
             String.Compare("virtual", IPAddress, true)==0 )

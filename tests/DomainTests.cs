@@ -37,7 +37,11 @@ namespace IMailAPI_NET.Tests
             using (TempFolder dir = new TempFolder())
             {
                 string a = Domains.NewName("a"), b = Domains.NewName("b");
-                DomainData domain = Domains.Add(dir, a, "127.0.0.21");
+                DomainData domain = new DomainData();
+                domain.HostName = a;
+                domain.IPAddress = "127.0.0.21";
+                domain.TopDir = Path.Combine(dir.Path, a);
+                Assert.True(domain.SaveHost(true));
                 Assert.True(Directory.Exists(domain.TopDir));
                 IMailSystem.DefaultHost = a;
 
