@@ -152,7 +152,7 @@ namespace NativeStubs
                 return key != null ? 1 : 0;
         }
 
-        /// <summary>Stores the entry's web and calendar options for a user that exists.</summary>
+        /// <summary>Stores the entry, its web and calendar options among its fields, for a user that exists.</summary>
         public static int SetWebMsgOptions(IntPtr userInfo, IntPtr hostInfo)
         {
             IMAILUSERENTRY entry = (IMAILUSERENTRY)Marshal.PtrToStructure(userInfo, typeof(IMAILUSERENTRY));

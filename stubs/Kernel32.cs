@@ -39,9 +39,7 @@ namespace NativeStubs
                 lines.Add("[" + strSection + "]");
                 start = lines.Count - 1;
             }
-            int end = start + 1;
-            while (end < lines.Count && !IsSection(lines[end]))
-                end++;
+            int end = SectionEnd(lines, start);
             if (strKey == null)
             {
                 lines.RemoveRange(start, end - start);
@@ -73,9 +71,7 @@ namespace NativeStubs
             int start = FindSection(lines, section);
             if (start < 0)
                 return null;
-            int end = start + 1;
-            while (end < lines.Count && !IsSection(lines[end]))
-                end++;
+            int end = SectionEnd(lines, start);
             int at = FindKey(lines, start + 1, end, key);
             return at < 0 ? null : lines[at].Substring(lines[at].IndexOf('=') + 1).Trim();
         }
@@ -104,6 +100,15 @@ namespace NativeStubs
                     return i;
             }
             return -1;
+        }
+
+        /// <summary>The line after a section's last line: the next section's header, or the end.</summary>
+        static int SectionEnd(List<string> lines, int start)
+        {
+            int end = start + 1;
+            while (end < lines.Count && !IsSection(lines[end]))
+                end++;
+            return end;
         }
 
         static int FindKey(List<string> lines, int from, int to, string key)
