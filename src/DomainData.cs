@@ -353,9 +353,10 @@
         {
           try
           {
-            // DeleteValue on LocalMachine is given the path as one value name. Any failure is
-            // ignored so that the save still reaches SetIMailHostEntry.
-            Registry.LocalMachine.DeleteValue(strKey+sHostInfo.szHostName+@"\PeerList");
+            // The PeerList value is deleted from the host's own key. Any failure is ignored so
+            // that the save still reaches SetIMailHostEntry.
+            using(RegistryKey hostKey = Registry.LocalMachine.OpenSubKey(strKey+sHostInfo.szHostName, true))
+              hostKey.DeleteValue("PeerList");
           }
           catch(Exception)
           {

@@ -39,7 +39,7 @@ namespace NativeStubs
                     return 0;
                 IMAILHOSTINFO info = new IMAILHOSTINFO();
                 info = (IMAILHOSTINFO)ReadFields(key, info);
-                info.szHostName = LastPart(key.Name);
+                info.szHostName = HostName(key);
                 Marshal.StructureToPtr(info, hostInfo, false);
                 return 1;
             }
@@ -342,7 +342,7 @@ namespace NativeStubs
                     foreach (string name in domains.GetSubKeyNames())
                         using (RegistryKey key = domains.OpenSubKey(name))
                             if (key != null && key.GetValue("TopDir") != null)
-                                hosts.Add(name);
+                                hosts.Add(HostName(key));
             hosts.Sort(StringComparer.OrdinalIgnoreCase);
             return hosts.ToArray();
         }
@@ -383,6 +383,13 @@ namespace NativeStubs
                 Marshal.StructureToPtr(entry, userInfo, false);
                 return true;
             }
+        }
+
+        /// <summary>A host key's stored "HostName" (Mono keeps key names in lower case), else the key's name.</summary>
+        static string HostName(RegistryKey key)
+        {
+            string name = key.GetValue("HostName", "") as string;
+            return string.IsNullOrEmpty(name) ? LastPart(key.Name) : name;
         }
 
         static string LastPart(string keyName)

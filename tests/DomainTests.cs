@@ -15,13 +15,14 @@ namespace IMailAPI_NET.Tests
         {
             using (TempFolder dir = new TempFolder())
             {
-                string a = Domains.NewName("a"), b = Domains.NewName("b");
+                string a = Domains.NewName("A"), b = Domains.NewName("b");
                 Domains.Add(dir, a, "127.0.0.11");
                 Domains.Add(dir, b);
 
                 DomainCollection all = new DomainCollection();
                 DomainData first = all[a];
                 Assert.NotNull(first);
+                Assert.Equal(a, first.HostName);
                 Assert.Equal("127.0.0.11", first.IPAddress);
                 Assert.Equal(Path.Combine(dir.Path, a), first.TopDir);
                 Assert.NotNull(all[b]);
@@ -46,8 +47,12 @@ namespace IMailAPI_NET.Tests
                 IMailSystem.DefaultHost = a;
 
                 domain.MaxUsers = 5;
+                domain.PeerList = new[] { "peer-a.test", "peer-b.test" };
                 Assert.True(domain.SaveHost(false));
                 Assert.Equal(5u, new DomainData(a).MaxUsers);
+                domain.PeerList = null;
+                Assert.True(domain.SaveHost(false));
+                Assert.Null(new DomainData(a).PeerList);
 
                 DomainData renamed = new DomainData(a);
                 renamed.HostName = b;
