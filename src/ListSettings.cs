@@ -114,6 +114,8 @@ namespace IMailAPI_NET
 
                 strNoListName = dd.TopDir + "\\lists\\Nolist.txt";
                 strSyntaxName = dd.TopDir + "\\lists\\syntax.txt";
+                // The lists folder may not exist yet when the domain has no list.
+                Directory.CreateDirectory( dd.TopDir + "\\lists" );
 
                 // Trimming drops the trailing CRLF added on load, so WriteLine puts back exactly
                 // one line ending and repeated load/save cycles do not grow the file.

@@ -56,6 +56,17 @@ namespace IMailAPI_NET.Tests
                 Domains.Add(dir, host);
                 Domains.AddUser(host, "owner", "pw");
 
+                // A new domain has no lists folder yet.
+                ListSettings settings = new ListSettings(host);
+                settings.DefaultListAdmin = "owner";
+                settings.NoListMessage = "No such list";
+                settings.SyntaxMessage = "Use SUBSCRIBE";
+                settings.Save();
+                ListSettings readSettings = new ListSettings(host);
+                Assert.Equal("owner", readSettings.DefaultListAdmin);
+                Assert.Equal("No such list\r\n", readSettings.NoListMessage);
+                Assert.Equal("Use SUBSCRIBE\r\n", readSettings.SyntaxMessage);
+
                 List list = new List();
                 list.HostName = host;
                 list.Name = "news";
@@ -92,16 +103,6 @@ namespace IMailAPI_NET.Tests
                 Assert.True(read.AddressExists("ZOE@example.com"));
                 Assert.Equal("Amy", ((List.UserInfo)read.Users[0]).strName);
                 Assert.True(new UserData(host, "owner").ListOwner);
-
-                ListSettings settings = new ListSettings(host);
-                settings.DefaultListAdmin = "owner";
-                settings.NoListMessage = "No such list";
-                settings.SyntaxMessage = "Use SUBSCRIBE";
-                settings.Save();
-                ListSettings readSettings = new ListSettings(host);
-                Assert.Equal("owner", readSettings.DefaultListAdmin);
-                Assert.Equal("No such list\r\n", readSettings.NoListMessage);
-                Assert.Equal("Use SUBSCRIBE\r\n", readSettings.SyntaxMessage);
 
                 string folder = read.ListDirectory;
                 lists.DeleteAt("news");
