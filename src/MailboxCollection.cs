@@ -460,7 +460,7 @@ namespace IMailAPI_NET
 					strMbxPath = strMbxPath + "main.mbx";
 				}
 				// Assumes strMbxPath starts with the base path; a shorter path throws.
-				strDisplayPath = strMbxPath.Substring(this.nLenLocalPath);
+				strDisplayPath = strMbxPath.Substring(this.nLenLocalPath).Replace(Path.DirectorySeparatorChar, '\\');
 				cFile.FullPath = strMbxPath;
 				nLast = LinearSearch(OldMbxArray,cFile);
 				if(nLast>=0)
@@ -492,13 +492,13 @@ namespace IMailAPI_NET
 			foreach(FileSystemInfo fsiFile in FileArray) {  //Load each *.mbx file
 				myFile = (FileInfo) fsiFile;
 				strPath = myFile.FullName;
-				strDisplayPath = strPath.Substring(this.nLenLocalPath);
+				strDisplayPath = strPath.Substring(this.nLenLocalPath).Replace(Path.DirectorySeparatorChar, '\\');
 
 				//Handle the Inbox as a special case here.
 				if(String.Compare(strDisplayPath,"inbox.mbx",true)==0)
 				{
 					strPath = RenameInboxMailbox(myFile.FullName);
-					strDisplayPath = strPath.Substring(this.nLenLocalPath);
+					strDisplayPath = strPath.Substring(this.nLenLocalPath).Replace(Path.DirectorySeparatorChar, '\\');
 				}
 				cFile.FullPath = strPath;
 				nLast = LinearSearch(OldMbxArray,cFile);

@@ -338,6 +338,13 @@ namespace IMailAPI_NET
 					strSearch.Append("OLD ");
 				}
 			
+				if (strOnDate.Length > 0)
+				{
+					strSearch.Append("ON \"");
+					strSearch.Append(strOnDate);
+					strSearch.Append("\" ");
+				}
+			
 				if (bRecent)
 				{
 					strSearch.Append("RECENT ");

@@ -32,7 +32,7 @@ namespace NativeStubs
             /// <summary>The mailbox at a path as the library passes it, or null when there is none.</summary>
             public static Store Open(string path)
             {
-                string mbx = Native.LocalPath(path);
+                string mbx = MailboxPath(path);
                 string root = RootOf(mbx);
                 if (root == null || !File.Exists(root + ".mbx") || !File.Exists(root + ".uid"))
                     return null;
@@ -103,7 +103,7 @@ namespace NativeStubs
 
         public static int Create(IntPtr path)
         {
-            string root = RootOf(Native.LocalPath(Native.Str(path)));
+            string root = RootOf(MailboxPath(Native.Str(path)));
             if (root == null || File.Exists(root + ".mbx"))
                 return 0;
             Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(root + ".mbx")));
@@ -231,7 +231,7 @@ namespace NativeStubs
 
         public static int MbxRename(IntPtr oldPath, IntPtr newPath)
         {
-            string from = RootOf(Native.LocalPath(Native.Str(oldPath))), to = RootOf(Native.LocalPath(Native.Str(newPath)));
+            string from = RootOf(MailboxPath(Native.Str(oldPath))), to = RootOf(MailboxPath(Native.Str(newPath)));
             if (from == null || to == null || !File.Exists(from + ".mbx") || File.Exists(to + ".mbx"))
                 return 0;
             foreach (string ext in new string[] { ".mbx", ".uid", ".xml" })
@@ -267,7 +267,7 @@ namespace NativeStubs
         static readonly Dictionary<string, int> Arguments = new Dictionary<string, int>
         {
             { "BCC", 1 }, { "BEFORE", 1 }, { "BODY", 1 }, { "CC", 1 }, { "FROM", 1 }, { "HEADER", 2 },
-            { "LARGER", 1 }, { "SENTBEFORE", 1 }, { "SENTON", 1 }, { "SENTSINCE", 1 }, { "SINCE", 1 },
+            { "LARGER", 1 }, { "ON", 1 }, { "SENTBEFORE", 1 }, { "SENTON", 1 }, { "SENTSINCE", 1 }, { "SINCE", 1 },
             { "SMALLER", 1 }, { "SUBJECT", 1 }, { "TEXT", 1 }, { "TO", 1 },
         };
 
@@ -330,6 +330,7 @@ namespace NativeStubs
                 case "LARGER": return m.Text.Length > long.Parse(term[1]);
                 case "SMALLER": return m.Text.Length < long.Parse(term[1]);
                 case "BEFORE": return Day(m.Date) < Date(term[1]);
+                case "ON": return Day(m.Date) == Date(term[1]);
                 case "SINCE": return Day(m.Date) >= Date(term[1]);
                 case "SENTBEFORE": return SentDay(head) < Date(term[1]);
                 case "SENTON": return SentDay(head) == Date(term[1]);
@@ -397,6 +398,13 @@ namespace NativeStubs
                 source.Save();
             }
             return messages.Count;
+        }
+
+        /// <summary>A mailbox path as the library passes it; one that is not rooted lies under the global topdir.</summary>
+        static string MailboxPath(string path)
+        {
+            string mbx = Native.LocalPath(path);
+            return mbx == null || Path.IsPathRooted(mbx) ? mbx : Path.Combine(Native.LocalPath(IMailSystem.TopDir ?? ""), mbx);
         }
 
         /// <summary>A mailbox's path less ".mbx"; null for a path that names no .mbx file.</summary>

@@ -38,6 +38,7 @@ namespace IMailAPI_NET.Tests
                 Assert.Equal(5, boxes.Count);
                 Assert.True(boxes.GetByName("Work").IsDirectory);
                 Assert.Contains(boxes.Cast<Mailbox>(), b => b.Name == "Projects");
+                Assert.NotNull(boxes.GetByName("Work\\Projects"));
 
                 Assert.True(boxes.GetByName("Work").Rename("Jobs"));
                 Assert.True(boxes.Move(boxes.GetIDByName("Archive"), "Jobs"));
@@ -48,6 +49,7 @@ namespace IMailAPI_NET.Tests
                 Assert.Equal(-1, boxes.GetIDByName("Archive"));
                 Mailbox jobs = boxes.GetByName("Jobs");
                 Assert.True(jobs.IsDirectory);
+                Assert.NotEqual(-1, boxes.GetIDByName("Jobs\\Archive"));
                 string jobsFolder = Path.Combine(Path.GetDirectoryName(jobs.FullPath), "Jobs");
                 Assert.True(File.Exists(Path.Combine(jobsFolder, "Archive.mbx")));
                 Assert.True(File.Exists(Path.Combine(jobsFolder, "Projects.uid")));
@@ -112,7 +114,10 @@ namespace IMailAPI_NET.Tests
                 Assert.Equal(1u, main.MessageCount);
                 Assert.Equal(1u, saved.MessageCount);
                 Assert.True(saved.GetMessage(1, false).FlagRead);
-                Assert.True(MbxUtility.MoveAllMessages(saved.FullPath, main.FullPath, false));
+                // Paths relative to the system's top folder.
+                IMailSystem.TopDir = dir.Path;
+                string userDir = host + "\\Users\\erin\\";
+                Assert.True(MbxUtility.MoveAllMessages(userDir + "Saved.mbx", userDir + "main.mbx", false));
                 Assert.Equal(2u, main.MessageCount);
                 Assert.Equal(1u, saved.MessageCount);
 
@@ -151,6 +156,8 @@ namespace IMailAPI_NET.Tests
                 Assert.Equal(0, new MbxSearch { From = "carol" }.SearchMbx(main.FullPath, results, 10, 0));
                 Assert.Empty(File.ReadAllLines(results));
                 Assert.Equal(0, new MbxSearch { Seen = true, Subject = "Report" }.SearchMbx(main.FullPath, results, 10, 0));
+                string tomorrow = System.DateTime.UtcNow.AddDays(1).ToString("d-MMM-yyyy", System.Globalization.CultureInfo.InvariantCulture);
+                Assert.Equal(0, new MbxSearch { On = tomorrow }.SearchMbx(main.FullPath, results, 10, 0));
             }
         }
     }
