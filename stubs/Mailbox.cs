@@ -32,8 +32,7 @@ namespace NativeStubs
             /// <summary>The mailbox at a path as the library passes it, or null when there is none.</summary>
             public static Store Open(string path)
             {
-                string mbx = MailboxPath(path);
-                string root = RootOf(mbx);
+                string root = RootOf(path);
                 if (root == null || !File.Exists(root + ".mbx") || !File.Exists(root + ".uid"))
                     return null;
                 Store store = new Store { Root = root };
@@ -103,7 +102,7 @@ namespace NativeStubs
 
         public static int Create(IntPtr path)
         {
-            string root = RootOf(MailboxPath(Native.Str(path)));
+            string root = RootOf(Native.Str(path));
             if (root == null || File.Exists(root + ".mbx"))
                 return 0;
             Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(root + ".mbx")));
@@ -231,7 +230,7 @@ namespace NativeStubs
 
         public static int MbxRename(IntPtr oldPath, IntPtr newPath)
         {
-            string from = RootOf(MailboxPath(Native.Str(oldPath))), to = RootOf(MailboxPath(Native.Str(newPath)));
+            string from = RootOf(Native.Str(oldPath)), to = RootOf(Native.Str(newPath));
             if (from == null || to == null || !File.Exists(from + ".mbx") || File.Exists(to + ".mbx"))
                 return 0;
             foreach (string ext in new string[] { ".mbx", ".uid", ".xml" })
@@ -400,18 +399,17 @@ namespace NativeStubs
             return messages.Count;
         }
 
-        /// <summary>A mailbox path as the library passes it; one that is not rooted lies under the global topdir.</summary>
-        static string MailboxPath(string path)
+        /// <summary>
+        /// A mailbox's path, as the library passes it, less ".mbx"; null for a path that names no
+        /// .mbx file. A path that is not rooted lies under the global topdir.
+        /// </summary>
+        static string RootOf(string path)
         {
             string mbx = Native.LocalPath(path);
-            return mbx == null || Path.IsPathRooted(mbx) ? mbx : Path.Combine(Native.LocalPath(IMailSystem.TopDir ?? ""), mbx);
-        }
-
-        /// <summary>A mailbox's path less ".mbx"; null for a path that names no .mbx file.</summary>
-        static string RootOf(string mbx)
-        {
             if (mbx == null || !mbx.EndsWith(".mbx", StringComparison.OrdinalIgnoreCase))
                 return null;
+            if (!Path.IsPathRooted(mbx))
+                mbx = Path.Combine(Native.LocalPath(IMailSystem.TopDir ?? ""), mbx);
             return mbx.Substring(0, mbx.Length - 4);
         }
 
