@@ -51,9 +51,8 @@ namespace IMailAPI_NET
 			}
 			set
 			{
-				// The setter inserts at pos and shifts the later entries, rather than replacing
-				// the entry at that position.
-				UserArray.Insert(pos, value);
+				// The setter replaces the entry at that position.
+				UserArray[pos] = value;
 			}
 		}
 
@@ -97,8 +96,8 @@ namespace IMailAPI_NET
 		public void DeleteUser(string strUser)
 		{
 			bool bFound = false;
-			// The entry is looked up by UserID, but the removal below matches on Name, so the
-			// entry removed from the list and the account deleted can be different objects.
+			// Name and UserID both read the entry's user ID, so the removal below finds the same
+			// entry as this lookup.
 			UserData user = this[strUser];
 			int ctrIndex = 0;
 

@@ -132,10 +132,8 @@ namespace IMailAPI_NET
             SetServerName();
             DomainData Host = new DomainData(strDomain);
 
-            // If the domain fails to load, bUserLoaded keeps its earlier value. Reusing an
-            // instance can therefore report success for a user that was not loaded.
-            if (Host.IsDomainLoaded)
-                bUserLoaded = GetIMailUserEntry(ref sUserInfo, ref Host.sHostInfo, new StringBuilder(strUser));
+            // If the domain fails to load, the user counts as not loaded.
+            bUserLoaded = Host.IsDomainLoaded && GetIMailUserEntry(ref sUserInfo, ref Host.sHostInfo, new StringBuilder(strUser));
             if(bUserLoaded)
                 ReadXMLPreferences();
             return bUserLoaded;
@@ -148,11 +146,10 @@ namespace IMailAPI_NET
             if (Host.IsDomainLoaded)
             {
                 // The web options and the preferences file are written even when the account entry
-                // fails to save. Only the entry's result is returned.
+                // fails to save. The result is false when the entry or the preferences file fails.
                 bool bSaved = SetIMailUserEntry(ref this.sUserInfo, ref Host.sHostInfo);
                 SetWebMsgOptions(ref sUserInfo, ref Host.sHostInfo);
-                SaveXMLPreferences();
-                return bSaved;
+                return SaveXMLPreferences() && bSaved;
             
             }
 
@@ -286,18 +283,18 @@ namespace IMailAPI_NET
             {}
         }
             
-        public void SaveXMLPreferences()
+        public bool SaveXMLPreferences()
         {
             string strFile = this.sUserInfo.szUserDir + XMLFileName;
             try
             {
-                // The existing file is deleted before the fallback read. That read then finds no
-                // file and loads the domain defaults, overwriting any changes made before loading.
-                // If the write then fails, the user is left with no preferences file.
-                if(File.Exists(strFile))
-                    File.Delete(strFile);
+                // Preferences never read or set are read first, from the file or the domain
+                // defaults; then the existing file is deleted. If the write then fails, the user
+                // is left with no preferences file and false is returned.
                 if(!bXMLLoaded)
                     this.ReadXMLPreferences();
+                if(File.Exists(strFile))
+                    File.Delete(strFile);
                 
                 // A null encoding makes the writer emit UTF-8. Booleans are written as "True" or
                 // "False", which the case-insensitive reader accepts.
@@ -322,9 +319,11 @@ namespace IMailAPI_NET
                 w.WriteEndElement();
                 w.WriteEndDocument();
                 w.Close();
+                return true;
             }
             catch
             {
+                return false;
             }
         }
         
@@ -610,12 +609,12 @@ namespace IMailAPI_NET
                 //Delete the old ones - replace with the .old files
                 try
                 {
-                    // On enable, any current .inf and .fwd files are removed first because
-                    // File.Move throws if the target exists. When no .old file is present, the
-                    // responder ends up with no text at all.
-                    if (File.Exists(sInfoMgr))
+                    // On enable, a current .inf or .fwd file is removed first when an .old file
+                    // replaces it, because File.Move throws if the target exists. Without an .old
+                    // file the current one stays.
+                    if (File.Exists(sInfoMgr) && File.Exists(sOldInfoMgr))
                         File.Delete(sInfoMgr);
-                    if (File.Exists(sInfoMgrFwd))
+                    if (File.Exists(sInfoMgrFwd) && File.Exists(sOldInfoMgrFwd))
                         File.Delete(sInfoMgrFwd);
                     if (File.Exists(sOldInfoMgr))
                         File.Move(sOldInfoMgr, sInfoMgr);
@@ -632,11 +631,11 @@ namespace IMailAPI_NET
                 try
                 {
                     // On disable, stale .old files are cleared before the move for the same
-                    // reason. A failure partway through is swallowed, which can leave the two
-                    // pairs mixed.
-                    if (File.Exists(sOldInfoMgr))
+                    // reason, and kept when there is no current file to move. A failure partway
+                    // through is swallowed, which can leave the two pairs mixed.
+                    if (File.Exists(sOldInfoMgr) && File.Exists(sInfoMgr))
                         File.Delete(sOldInfoMgr);
-                    if(File.Exists(sOldInfoMgrFwd))
+                    if(File.Exists(sOldInfoMgrFwd) && File.Exists(sInfoMgrFwd))
                         File.Delete(sOldInfoMgrFwd);
 
                     if(File.Exists(sInfoMgr))
@@ -689,81 +688,83 @@ namespace IMailAPI_NET
         #region Public Properties
 
         #region Preference Settings
+        // Each setter first reads the preferences if they were not read yet, so a later save
+        // keeps the value set and the others keep the file's or the domain's values.
         public bool ShowPreviewMessage 
         {
             get { return bShowPreviewMessage; }
-            set { bShowPreviewMessage = value; } 
+            set { ReadXMLPreferences(); bShowPreviewMessage = value; } 
         }
 
         public int ComposeIn 
         {
             get { return nComposeIn; }
-            set { nComposeIn = value; } 
+            set { ReadXMLPreferences(); nComposeIn = value; } 
         }
         public int ComposeStyle
         {
             get { return nComposeStyle; }
-            set { nComposeStyle = value; }
+            set { ReadXMLPreferences(); nComposeStyle = value; }
         }
 
         public string MessageCharSet 
         {
             get { return strMsgCharSet; }
-            set { strMsgCharSet = value; } 
+            set { ReadXMLPreferences(); strMsgCharSet = value; } 
         }
 
         public bool IncludeOriginalForward 
         {
             get { return bIncludeOriginalForward; }
-            set { bIncludeOriginalForward = value; } 
+            set { ReadXMLPreferences(); bIncludeOriginalForward = value; } 
         }
 
         public bool IncludeAttachments
         {
             get { return bIncludeAttachments; }
-            set { bIncludeAttachments = value; }
+            set { ReadXMLPreferences(); bIncludeAttachments = value; }
         }
         public bool OriginalReply
         {
             get { return bOriginalReply; }
-            set { bOriginalReply = value; }
+            set { ReadXMLPreferences(); bOriginalReply = value; }
 
         }
         public bool SaveToSent
         {
             get { return bSaveToSent; }
-            set { bSaveToSent = value; }
+            set { ReadXMLPreferences(); bSaveToSent = value; }
         }
 
         public bool AddRecipsAsContacts 
         {
             get { return bAddRecipsAsContacts; }
-            set { bAddRecipsAsContacts = value; } 
+            set { ReadXMLPreferences(); bAddRecipsAsContacts = value; } 
         }
 
         public bool EnableAutoSuggest 
         {
             get { return bEnableAutoSuggest; }
-            set { bEnableAutoSuggest = value; } 
+            set { ReadXMLPreferences(); bEnableAutoSuggest = value; } 
         }
 
         public bool EnableUsageBar 
         {
             get { return bEnableUsageBar; }
-            set { bEnableUsageBar = value; } 
+            set { ReadXMLPreferences(); bEnableUsageBar = value; } 
         }
 
         public int DeleteOptions    
         {
             get { return nDeleteOptions; }
-            set { nDeleteOptions = value; } 
+            set { ReadXMLPreferences(); nDeleteOptions = value; } 
         }
         
 
         public bool ConfirmDelete 
         {
             get { return bConfirmDelete; }
-            set { bConfirmDelete = value; } 
+            set { ReadXMLPreferences(); bConfirmDelete = value; } 
         }
 
         #endregion 
@@ -1189,9 +1190,8 @@ namespace IMailAPI_NET
                             reg = Registry.LocalMachine.OpenSubKey(strKey + "\\" + name);
                             if (reg != null)
                             {
-                                // A list key without an Administrator value throws here. The catch
-                                // then returns false even if a later list would have matched.
-                                string strAdmin = reg.GetValue("Administrator").ToString();
+                                // A list key without an Administrator value reads as "".
+                                string strAdmin = reg.GetValue("Administrator", "").ToString();
                                 if (String.Compare(strAdmin, this.sUserInfo.szUserID, true) == 0)
                                 {
                                     reg.Close();

@@ -51,6 +51,11 @@ namespace IMailAPI_NET.Tests
                 Assert.Equal("Robert", read.FullName);
                 Assert.Equal(1000u, read.MaxSize);
                 Assert.True(UserData.UserExists(host, "bob"));
+                Assert.False(new UserData(host, "alice").LoadUser(Domains.NewName("none"), "alice"));
+                string prefs = Path.Combine(bob.UserDir, "preferences.config");
+                File.Delete(prefs);
+                Directory.CreateDirectory(prefs);
+                Assert.False(bob.SaveUser());
 
                 string folder = read.UserDir;
                 Assert.True(read.DeleteUser());
@@ -75,6 +80,15 @@ namespace IMailAPI_NET.Tests
                 UserData read = new UserData(host, "dave");
                 Assert.False(read.ShowPreviewMessage);
                 Assert.Equal(3, read.ComposeIn);
+                UserData erin = new UserData(host);
+                erin.UserID = "erin";
+                erin.ComposeIn = 3;
+                Assert.True(erin.SaveUser());
+                Assert.Equal(3, new UserData(host, "erin").ComposeIn);
+                UserData again = new UserData(host);
+                again.UserID = "erin";
+                Assert.True(again.SaveUser());
+                Assert.Equal(3, new UserData(host, "erin").ComposeIn);
 
                 read.VacationMessage = "Away until Monday";
                 Assert.True(read.VacationEnabled);
@@ -96,11 +110,14 @@ namespace IMailAPI_NET.Tests
                 Assert.Equal("copy@example.com", read.GetInfoMgrForward("work"));
                 File.WriteAllText(Path.Combine(read.UserDir, "main.snt"), "x@example.com");
                 read.EnableInfoMgr("inbox", false);
+                read.EnableInfoMgr("inbox", false);
                 Assert.False(read.IsInfoMgr("inbox"));
                 Assert.Equal("Thanks for writing\r\n", read.GetInfoMgr("inbox"));
                 Assert.False(File.Exists(Path.Combine(read.UserDir, "main.snt")));
                 read.EnableInfoMgr("inbox", true);
+                read.EnableInfoMgr("inbox", true);
                 Assert.True(read.IsInfoMgr("inbox"));
+                Assert.Equal("Thanks for writing\r\n", read.GetInfoMgr("inbox"));
                 Assert.Equal("", read.GetInfoMgr("../../outside"));
 
                 Assert.Equal(0u, read.LastLogin);
