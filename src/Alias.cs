@@ -135,11 +135,11 @@ namespace IMailAPI_NET
             // remove matching addresses
             for (int i = 0; i < array.Count; i++)
             {
-                // Case-insensitive match. RemoveAt shifts the next item into index i and the loop
-                // then advances, so of two adjacent duplicates only the first is removed.
+                // Case-insensitive match. RemoveAt shifts the next item into index i, so i steps
+                // back and that item is tested too.
                 if (string.Compare((string)array[i], strAddress, true) == 0)
                 {
-                    array.RemoveAt(i);
+                    array.RemoveAt(i--);
                 }
             }
         }
@@ -158,8 +158,7 @@ namespace IMailAPI_NET
             string RegKeyEnd = "\\users\\_aliases";
 
             RegistryKey RootKey = Registry.LocalMachine;
-            // Opened writable so the value can be deleted. A missing key or value is ignored, and
-            // the key is not closed here.
+            // Opened writable so the value can be deleted. A missing key or value is ignored.
             RegistryKey AliasKey = RootKey.OpenSubKey(RegKey + strHost + RegKeyEnd, true);
 
             try
@@ -170,6 +169,8 @@ namespace IMailAPI_NET
             catch
             {
             }
+            if (AliasKey != null)
+                AliasKey.Close();
 
         }
 
@@ -238,9 +239,9 @@ namespace IMailAPI_NET
             {
                 string RegKey = this.RegKey + strHost + this.RegKeyEnd;
 
-                // A missing value reads as "", which classifies the alias as Standard and yields
-                // one empty address.
-                RegValue = (string)Registry.GetValue(RegKey, strName, "");
+                // A missing value, or a missing key (null), reads as "", which classifies the
+                // alias as Standard and yields one empty address.
+                RegValue = (string)Registry.GetValue(RegKey, strName, "") ?? "";
 
                 // Group is tested before Standard because a ".lst" value is neither a program nor
                 // a plain list.

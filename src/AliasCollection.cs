@@ -50,6 +50,7 @@ namespace IMailAPI_NET
 			if(subKey != null)
 			{
 				string[] saRegistryValues = subKey.GetValueNames();
+				subKey.Close();
 				Alias alias;
 				foreach(string a1 in saRegistryValues)
 				{

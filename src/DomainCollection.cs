@@ -94,7 +94,7 @@ namespace IMailAPI_NET
 			}
 			set
             {
-				DomainArray.Insert(pos,value);
+				DomainArray[pos] = value;
 			}
         }
 
@@ -114,6 +114,7 @@ namespace IMailAPI_NET
 			// Get each domain
 			if ((dwNumDom = ReturnStrDomainNamesDelim(szBuffer,ref dwLen,'!')) > 0)
 			{
+				bOk = true;
 				int nIndex = 0;
 				strTemp = szBuffer.ToString();
 
@@ -137,9 +138,8 @@ namespace IMailAPI_NET
 					}
 					else
 					{
-						// No delimiter left, so the whole buffer is taken as the name. This only
-						// works when it holds a single domain.
-						if (dd.LoadHost(strTemp))
+						// No delimiter left, so the rest of the buffer is the last name.
+						if (dd.LoadHost(strTemp.Substring(nIndex)))
 							DomainArray.Add(dd);
 					}
 
@@ -147,7 +147,7 @@ namespace IMailAPI_NET
 			}
 			// sort collection based on  domain number and host name ( #1 always sorted first )
 			DomainArray.Sort();
-			// bOk is never set, so this always returns false.
+			// True when the native routine returned any domains.
 			return bOk;
 		}
 

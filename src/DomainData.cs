@@ -225,8 +225,7 @@
       private string FindVirtualIPAddress()
       {
         // Probes $virtual1, $virtual2 and so on under the domains key and returns the first name
-        // that has no subkey. If 1 and 2 exist, the result is "$virtual3". The opened keys are not
-        // closed.
+        // that has no subkey. If 1 and 2 exist, the result is "$virtual3".
         bool b = false;
         int i=1;
         RegistryKey key = Registry.LocalMachine;
@@ -241,6 +240,7 @@
           }
           else
           {
+            key1.Close();
             i++;
           }
         }
@@ -318,16 +318,15 @@
         // Must run after the rename block so that "Official" is written with the new host name.
         if(bChangedIP && !bNew)
         {
-          // This compares against "virtual" without the '$'. Other code here marks a virtual
-          // address by its '$' prefix.
-          if (String.Compare("virtual",IPAddress,true)==0)
+          // "virtual" or the marker "$virtual" asks for a unique virtual address.
+          if (String.Compare("virtual",IPAddress,true)==0 || String.Compare("$virtual",IPAddress,true)==0)
           {
             sHostInfo.szIPAddr = FindVirtualIPAddress();
           }
           yoKey = Registry.LocalMachine;
           // The new IP key is created before the old one is deleted. DeleteSubKey throws if the
           // old key has subkeys.
-          yoKey.CreateSubKey(strKey+IPAddress);
+          yoKey.CreateSubKey(strKey+IPAddress).Close();
 
           Registry.SetValue(strHKLM+@"\"+strKey+IPAddress, "Official", sHostInfo.szHostName);
                         
@@ -342,7 +341,7 @@
 
         // New hosts get a fresh unique virtual name here, because the blocks above skip new hosts.
         if( bNew && 
-            String.Compare("virtual", IPAddress, true)==0 )
+            (String.Compare("virtual", IPAddress, true)==0 || String.Compare("$virtual", IPAddress, true)==0) )
           sHostInfo.szIPAddr = FindVirtualIPAddress();
 
         string strITFkeybash;
@@ -543,8 +542,8 @@
 
         try
         {
-          DirectoryEntry root = new DirectoryEntry(@"LDAP://rootDSE", null, null, AuthenticationTypes.Secure);
-          return "LDAP://"+(String)root.Properties["defaultNamingContext"].Value;
+          using(DirectoryEntry root = new DirectoryEntry(@"LDAP://rootDSE", null, null, AuthenticationTypes.Secure))
+            return "LDAP://"+(String)root.Properties["defaultNamingContext"].Value;
         }
         catch 
         {

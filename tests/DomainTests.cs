@@ -82,6 +82,9 @@ namespace IMailAPI_NET.Tests
                 Assert.True(domain.SaveHost(false));
                 Assert.Equal(b, Registry.GetValue(DomainsKey + "127.0.0.23", "Official", null));
                 Assert.Equal("127.0.0.23", new DomainData(b).IPAddress);
+                domain.IPAddress = "$virtual";
+                Assert.True(domain.SaveHost(false));
+                Assert.Matches(@"^\$virtual\d+$", new DomainData(b).IPAddress);
             }
         }
 
