@@ -57,6 +57,8 @@ namespace IMailAPI_NET
       {
         strTopDir = String.Empty;
       }
+      if ( iKey != null )
+        iKey.Close();
 
       if ( strTopDir.Length == 0 )
       {
@@ -464,11 +466,8 @@ namespace IMailAPI_NET
       {
         XmlDocument xd = new XmlDocument();
         // The file is read fully and closed before the writer reopens the same path for output.
-        FileStream fs = new FileStream( m_strConfig, FileMode.Open, FileAccess.ReadWrite );
-
-        xd.Load( fs );
-
-        fs.Close();
+        using ( FileStream fs = new FileStream( m_strConfig, FileMode.Open, FileAccess.ReadWrite ) )
+          xd.Load( fs );
 
         // unique to services
         XmlNode config = xd.DocumentElement.SelectSingleNode(@"StarEngine");
@@ -542,10 +541,10 @@ namespace IMailAPI_NET
       {
         string strTemp;
         strTemp = "Error reading configuration.xml: " + ex.Message;
+        // A failed save is reported with the same ServiceSettingsFail code as a failed load.
+        throw new IMailAppException( (int)IMailAppException.Errors.ServiceSettingsFail );
       }
 
-      // The method returns true even when the save failed, because the exception is only caught
-      // here.
       return true;
     }
     protected bool _GetNameAndPort( string strNameAndPort, ref string strName, ref int lPort )
@@ -630,11 +629,8 @@ namespace IMailAPI_NET
         }
 
         XmlDocument xd = new XmlDocument();
-        FileStream fs = new FileStream( m_strConfig, FileMode.Open, FileAccess.ReadWrite );
-
-        xd.Load( fs );
-
-        fs.Close();
+        using ( FileStream fs = new FileStream( m_strConfig, FileMode.Open, FileAccess.ReadWrite ) )
+          xd.Load( fs );
 
         // This version string matches CURRENT_VER, so a file that has been upgraded is not
         // upgraded again on the next load.

@@ -522,9 +522,9 @@ namespace IMailAPI_NET
 
 		public bool SaveMessage()
 		{
-			// With Use == 2 the domain defers to the server-level message, so saving is refused
-			// with error 4.
-			if(m_lUse == 2)
+			// With Use == 1 a domain other than the primary one reads the primary domain's message,
+			// so its own would never be read back: saving is refused with error 4.
+			if(m_lUse == 1 && String.Compare(m_strDomainName, m_strPrimaryDomainName, true) != 0)
 			{
 				throw(new IMailAppException(4));
 			}
@@ -577,12 +577,18 @@ namespace IMailAPI_NET
             aMutex.WaitOne();
 
             // CreateText writes UTF-8 without a byte-order mark. That matches the header's charset
-            // and the fixed header offset used when reading back.
-            StreamWriter strm = File.CreateText(strCFFile);
-            // An exception between WaitOne and ReleaseMutex leaves the mutex held by this thread.
-            strm.Write(strCF);
-            strm.Close();
-            aMutex.ReleaseMutex();
+            // and the fixed header offset used when reading back. The writer and the mutex are
+            // released even when the write fails.
+            try
+            {
+                using (StreamWriter strm = File.CreateText(strCFFile))
+                    strm.Write(strCF);
+            }
+            finally
+            {
+                aMutex.ReleaseMutex();
+                aMutex.Close();
+            }
 
 
             EventWaitHandle hcfr = null;
@@ -780,6 +786,11 @@ namespace IMailAPI_NET
 					m_strMessage = m_strABMsgBody;
 					return true;
 				 }
+                 finally
+                 {
+                     if (aMutex != null)
+                         aMutex.Close();
+                 }
 			}
 			return true;
 		}

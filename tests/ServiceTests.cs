@@ -150,6 +150,8 @@ namespace IMailAPI_NET.Tests
                 Assert.True(read.EnableVerboseLogging);
                 Assert.Equal("relay", read.ID);
                 Assert.Equal(2, read.IntervalFullDays);
+                File.Delete(Path.Combine(dir.Path, "configuration.xml"));
+                AssertError(15, () => read.Save());
 
                 File.WriteAllText(Path.Combine(dir.Path, "configuration.xml"), "<Configuration><StarEngine><UpdateEngine proxyNameAndPort=\"no-port\" /></StarEngine></Configuration>");
                 AssertError(15, () => new AntispamService());
