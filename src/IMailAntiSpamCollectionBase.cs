@@ -186,9 +186,10 @@ namespace IMailAPI_NET
 				if (sr != null)
 					sr.Close();
 
-				// The mutex is released in finally, so a failing subclass Load cannot leave it
-				// held.
+				// The mutex is released and closed in finally, so a failing subclass Load cannot
+				// leave it held.
 				mut.ReleaseMutex();
+				mut.Close();
 			}
 
 			return true;
@@ -244,6 +245,7 @@ namespace IMailAPI_NET
 					sw.Close();
 
 				mut.ReleaseMutex();
+				mut.Close();
 			}
 
 			// The change notice runs only after the file has been closed and the mutex released.

@@ -215,8 +215,8 @@ namespace IMailAPI_NET
 		}
 
         /// <summary>
-        /// Appends native entries to whatever the managed list already holds. Calling it twice
-        /// relies on duplicate filtering, not on clearing the list.
+        /// Replaces the managed list with the native entries, so calling it again, for example
+        /// after a change of DomainName, lists each entry once.
         /// </summary>
         public int Load()
         {
@@ -242,6 +242,7 @@ namespace IMailAPI_NET
                 throw new InsufficientMemoryException();
             }
             blcInitDomain(m_hBLC, sbDomainName);
+            m_al.Clear();
 
             // Iterate thru the BLC
             UInt32 hBLEntry = 0;
@@ -260,7 +261,9 @@ namespace IMailAPI_NET
                     IMailDNSBlackList oDNSBlackList = new IMailDNSBlackList(hBLEntry);
                     if (oDNSBlackList != null)
                     {
-                        oDNSBlackList.IsMaster = cbLEntry.m_bIsMaster;
+                        // IsMaster is set after the values read here, so that their setters do
+                        // not write them back to the native entry (a combined type mask would be
+                        // written back as 0).
                         oDNSBlackList.Name = cbLEntry.m_strName;
                         oDNSBlackList.Server = cbLEntry.m_strDomainName;
                         oDNSBlackList.QueryDomain = cbLEntry.m_strCheckZone;
@@ -287,6 +290,7 @@ namespace IMailAPI_NET
 						
 						bool bTCPFirstOrReject = cbLEntry.m_bTCPFirstOrReject;
 						oDNSBlackList.Enabled = cbLEntry.m_bIsEnabled;
+						oDNSBlackList.IsMaster = cbLEntry.m_bIsMaster;
 						
 						// One native flag means TCPFirst on master entries and Reject on domain
 						// entries, so only one of the two properties is set.

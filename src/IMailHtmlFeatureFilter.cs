@@ -94,7 +94,7 @@ namespace IMailAPI_NET
 				// domain's own filter; without it, the primary domain's filter is used.
 				if (m_lUse == -1)
 				{
-					if ((int)domainKey.GetValue("Features_NestedTable", -1) == -1)
+					if (domainKey.GetValue("Features_NestedTable") == null)
 						m_lUse = 2;
 					else
 						m_lUse = 1;

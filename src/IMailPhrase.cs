@@ -27,5 +27,19 @@ namespace IMailAPI_NET
 			get{ return m_strName; }
 			set{ m_strName = value; }
 		}
+
+		/// <summary>
+		/// Two phrases are equal when their texts match, so the collection finds them by value.
+		/// </summary>
+		public override bool Equals(object obj)
+		{
+			IMailPhrase other = obj as IMailPhrase;
+			return other != null && other.m_strName == m_strName;
+		}
+
+		public override int GetHashCode()
+		{
+			return (m_strName == null) ? 0 : m_strName.GetHashCode();
+		}
 	}
 }

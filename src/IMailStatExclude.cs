@@ -30,5 +30,19 @@ namespace IMailAPI_NET
 				m_strWord = value;
 			}
 		}
+
+		/// <summary>
+		/// Two entries are equal when their words match, so the collection finds them by value.
+		/// </summary>
+		public override bool Equals(object obj)
+		{
+			IMailStatExclude other = obj as IMailStatExclude;
+			return other != null && other.m_strWord == m_strWord;
+		}
+
+		public override int GetHashCode()
+		{
+			return (m_strWord == null) ? 0 : m_strWord.GetHashCode();
+		}
 	}
 }

@@ -32,5 +32,19 @@ namespace IMailAPI_NET
                 m_strName = value;
             }
         }
+
+        /// <summary>
+        /// Two entries are equal when their names match, so the collection finds them by value.
+        /// </summary>
+        public override bool Equals(object obj)
+        {
+            IMailTrustedAddr other = obj as IMailTrustedAddr;
+            return other != null && other.m_strName == m_strName;
+        }
+
+        public override int GetHashCode()
+        {
+            return (m_strName == null) ? 0 : m_strName.GetHashCode();
+        }
     }
 }

@@ -200,8 +200,8 @@ namespace IMailAPI_NET
         }
 
         /// <summary>
-        /// Duplicates are matched with Equals; for IMailTrustedAddr, whose code defines no Equals,
-        /// that means reference equality, so two objects with the same Name can both be added.
+        /// Duplicates are matched with Equals, which compares the names, so an address already in
+        /// the list is not added again.
         /// </summary>
         private bool _AddTrustedAddrEntry(IMailTrustedAddr trustedAddr)
         {

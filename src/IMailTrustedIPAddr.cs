@@ -45,5 +45,20 @@ namespace IMailAPI_NET
 				m_strAddress = value;
 			}
 		}
+
+		/// <summary>
+		/// Two entries are equal when their addresses and masks match, so the collection finds them
+		/// by value.
+		/// </summary>
+		public override bool Equals(object obj)
+		{
+			IMailTrustedIPAddr other = obj as IMailTrustedIPAddr;
+			return other != null && other.m_strAddress == m_strAddress && other.m_strMask == m_strMask;
+		}
+
+		public override int GetHashCode()
+		{
+			return (m_strAddress == null) ? 0 : m_strAddress.GetHashCode();
+		}
 	}
 }

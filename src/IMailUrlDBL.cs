@@ -36,5 +36,19 @@ namespace IMailAPI_NET
 		/// Holds the name; both constructors set it, never to null.
 		/// </summary>
 		protected string m_strName;
+
+		/// <summary>
+		/// Two entries are equal when their names match, so the collection finds them by value.
+		/// </summary>
+		public override bool Equals(object obj)
+		{
+			IMailUrlDBL other = obj as IMailUrlDBL;
+			return other != null && other.m_strName == m_strName;
+		}
+
+		public override int GetHashCode()
+		{
+			return (m_strName == null) ? 0 : m_strName.GetHashCode();
+		}
 	}
 }

@@ -58,6 +58,13 @@ namespace IMailAPI_NET.Tests
                 Assert.Equal("renamed", Find(changed, zone).Name);
                 Assert.False(Find(changed, zone).Enabled);
                 Assert.Null(Find(changed, other));
+                int count = changed.Count;
+                changed.Load();
+                Assert.Equal(count, changed.Count);
+                string stored = @"HKEY_LOCAL_MACHINE\Software\Priveren\IMail\BlackListStandIn\_master\0";
+                Registry.SetValue(stored, "Type", (int)IMailDNSBlackList.BL.ALL);
+                new IMailDNSBlackListCollection().Save();
+                Assert.Equal(15, Registry.GetValue(stored, "Type", 0));
 
                 string host = Domains.NewName("dbl");
                 Domains.Add(dir, host);
@@ -220,6 +227,8 @@ namespace IMailAPI_NET.Tests
                 IMailStatExcludeCollection words = new IMailStatExcludeCollection(host);
                 words.Add(new[] { "invoice" });
                 words.Save();
+                words.Remove(new IMailStatExclude("invoice"));
+                Assert.Equal(0, words.Count);
                 IMailUrlDBLCollection urls = new IMailUrlDBLCollection(host);
                 urls.Add(new[] { "spam.example.net" });
                 urls.Save();
@@ -284,6 +293,16 @@ namespace IMailAPI_NET.Tests
                 Assert.True(message.SaveMessage());
                 Assert.Equal("Attachment %c removed.", new IMailABMsg(primary).Message);
                 Assert.Equal("Attachment %c removed.", new IMailABMsg(other).Message);
+                IMailABMsg own = new IMailABMsg(other);
+                Assert.Throws<IMailAppException>(() => own.SaveMessage());
+                own.Use = 2;
+                own.Save();
+                own.Message = "Own text.";
+                Directory.Delete(Path.Combine(dir.Path, other), true);
+                Assert.Throws<DirectoryNotFoundException>(() => own.SaveMessage());
+                Directory.CreateDirectory(Path.Combine(dir.Path, other));
+                Assert.True(own.SaveMessage());
+                Assert.True(System.Threading.Tasks.Task.Run(() => Assert.Equal("Own text.", new IMailABMsg(other).Message)).Wait(5000));
             }
         }
     }
