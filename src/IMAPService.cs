@@ -135,18 +135,19 @@ namespace IMailAPI_NET
 			try
 			{
 				// A REG_DWORD value is returned boxed as int; any other stored type makes the cast
-				// throw, and the remaining settings keep their previous values.
+				// throw, and the load fails.
 				bEnableSSL = ((int)Registry.GetValue(rk, "EnableSSLListener", 0)) == 1;
 				bEnableTLS = ((int)Registry.GetValue(rk, "EnableTLS", 0)) == 1;
 				strHelloMessage = (string)Registry.GetValue(rk, "HelloMsg", "");
-				// Defaults to port 995 when the value is absent.
-				nSSLPort = (int)Registry.GetValue(rk, "SSLPort", 995);
+				// Defaults to port 993 when the value is absent.
+				nSSLPort = (int)Registry.GetValue(rk, "SSLPort", 993);
 				nLogLevel = (LOGTYPE)Registry.GetValue(rk, "LogLevel", 0);
 				nFlags = (int)Registry.GetValue(rk, "IMAP4Flags", 0);
 				bLoginDisabled = ((int)Registry.GetValue(rk, "LoginDisabled", 0)) == 1;
 			}
 			catch
 			{
+				throw;
 			}
 		}
 
@@ -164,6 +165,7 @@ namespace IMailAPI_NET
 			}
 			catch
 			{
+				throw;
 			}
 		}
 

@@ -46,6 +46,8 @@ namespace IMailAPI_NET
 
 		private ArrayList array = new ArrayList();
 
+		private static readonly DateTime Epoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+
 		
 		private uint uiVersion;
 
@@ -269,12 +271,11 @@ namespace IMailAPI_NET
 
 							if(!mbUseOldFormat)
 							{
-								// Reads in an integer Expire Date Time
+								// Reads in an integer Expire Date Time: seconds since 1970 (UTC), 0 for
+								// none.
 								ui = (uint) br.ReadUInt32();
 
-								// The stored uint is taken as raw ticks, so the date lands in year
-								// 1.
-								ir.Expires = new DateTime(ui);
+								ir.Expires = (ui == 0) ? new DateTime() : Epoch.AddSeconds(ui).ToLocalTime();
 
 								cComment = br.ReadChars(64);
 
@@ -287,7 +288,8 @@ namespace IMailAPI_NET
 						}
 						catch
 						{
-
+							// A truncated or malformed record fails the load.
+							throw;
 						}
 					}
 
@@ -345,8 +347,8 @@ namespace IMailAPI_NET
 
 						if(!mbUseOldFormat)
 						{
-							// Only the low 32 bits of Ticks are kept.
-							bw.Write((uint) ir.Expires.Ticks);
+							// Seconds since 1970 (UTC); no expiry is written as 0.
+							bw.Write((ir.Expires == new DateTime()) ? 0u : (uint) (ir.Expires.ToUniversalTime() - Epoch).TotalSeconds);
 							string strComment;
 
 							// Comments are fixed at 63 chars plus a NUL, truncated or padded with

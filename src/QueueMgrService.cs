@@ -320,8 +320,8 @@ namespace IMailAPI_NET
             try
             {
                 smtprk = strBaseRegKey + "SMTPD32\\parameters";
-                // If any read below throws, the rest are skipped: earlier fields keep the loaded
-                // values and later ones keep their initializers.
+                // If any read below throws, the load fails, so that no Save writes the initializers
+                // over the stored values.
                 nDeliveryThreads = (int)Registry.GetValue(rk, "NumThreads", 30);
                 nMaxRetryThreads = (int)Registry.GetValue(rk, "NumQueueThreads", 15);
                 // Assigned through the property rather than the field; the result is the same.
@@ -351,7 +351,7 @@ namespace IMailAPI_NET
             }
             catch
             {
-                // assume these values aren't as important
+                throw;
             }
         }
 
@@ -387,10 +387,11 @@ namespace IMailAPI_NET
             }
             catch
             {
+                throw;
             }
 
-            // The running service is told to reread the registry even when a write above failed
-            // silently.
+            // The running service is told to reread the registry only when every write above
+            // succeeded.
             ReInitializeQueueMgr();
         }
 

@@ -150,8 +150,8 @@ namespace IMailAPI_NET
             strAddressFile = IMailSystem.TopDir  + "\\"+"smtpd32.loc";
 
             // Registry.GetValue returns the given default when the value name is missing. Every
-            // read here sits in one try block, so a failing read or cast stops the ones after it,
-            // and those fields keep their .NET defaults.
+            // read here sits in one try block; a failing read or cast fails the load, so that no
+            // Save writes defaults over the stored values.
             try
             {
                 strHostDelimiters = (string)Microsoft.Win32.Registry.GetValue(strGlobalRegKey, "HostDelimiters", strDefaultHostDelimeters);
@@ -208,6 +208,7 @@ namespace IMailAPI_NET
             } 
             catch 
             {
+                throw;
             }
 
             // A missing file gives an empty list, so Save can call Trim on it without a null
@@ -258,10 +259,11 @@ namespace IMailAPI_NET
 
         /// <summary>
         /// Registry values are written first and the list files after. A failure inside the
-        /// registry block is caught, so the file steps still run.
+        /// registry block is caught, so the file steps still run; it is thrown again after them.
         /// </summary>
         public override void Save()
         {
+            Exception registryError = null;
             try
             {
                 // Delimiters and the send name go to the global key, which is shared with the
@@ -317,8 +319,9 @@ namespace IMailAPI_NET
                 // switch controls both services.
                 Microsoft.Win32.Registry.SetValue(queuerk, "Verbose", (bVerboseLog ? 1:0), Microsoft.Win32.RegistryValueKind.DWord);
             } 
-            catch 
+            catch (Exception e)
             {
+                registryError = e;
             }
 
             // A list that is empty or only whitespace removes its file instead of leaving an empty
@@ -369,7 +372,9 @@ namespace IMailAPI_NET
             else
                 if (File.Exists(strAddressFile))
                     File.Delete(strAddressFile);
-                        
+
+            if (registryError != null)
+                throw registryError;
         }
         
         /// <summary>

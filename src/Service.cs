@@ -298,20 +298,20 @@ namespace IMailAPI_NET
             myController = new ServiceController("OpenLDAP-slapd");
             try
             {
-                strDirectory = (string)Registry.GetValue(strGlobalRegKey, "OpenLDAPInstall", "");
-                // The cast throws if OpenLDAPPort is not a DWORD, and the empty catch then leaves
-                // nPort at 0 instead of 389.
-                nPort = (int)Registry.GetValue(strGlobalRegKey, "OpenLDAPPort", 389);
+                // A missing global key (null) gives the defaults. The cast throws if OpenLDAPPort
+                // is not a DWORD, and the load then fails.
+                strDirectory = (string)Registry.GetValue(strGlobalRegKey, "OpenLDAPInstall", "") ?? "";
+                nPort = (int)(Registry.GetValue(strGlobalRegKey, "OpenLDAPPort", 389) ?? 389);
             }
             catch
             {
+                throw;
             }
         }
 
         public override void Save()
         {
-            // If the directory was never loaded, strDirectory is null and SetValue throws
-            // ArgumentNullException.
+            // If Directory was set to null, SetValue throws ArgumentNullException.
             Registry.SetValue(strGlobalRegKey, "OpenLDAPInstall", strDirectory);
             Registry.SetValue(strGlobalRegKey, "OpenLDAPPort", nPort);
         }
@@ -360,7 +360,7 @@ namespace IMailAPI_NET
         {
             // The version comes from the global key instead of a service key, because this service
             // has no key of its own.
-            get { return (string)Registry.GetValue(strGlobalRegKey, "OpenLDAPVersion", ""); }
+            get { return (string)Registry.GetValue(strGlobalRegKey, "OpenLDAPVersion", "") ?? ""; }
 
         }
     }

@@ -91,13 +91,13 @@ namespace IMailAPI_NET
             //Copy the Values to the New Key
             foreach (string sValueName in a1sValuenames)
             {
-                // Values are read and written through the static Registry API by full path, so
-                // Root must name the same hive that rk refers to, or the copy reads from one place
-                // and writes to another.
-                oData = Registry.GetValue((Root + '\\' + OldKey), sValueName, null);
-                Registry.SetValue((Root + '\\' + NewKey), sValueName, oData);
+                // Each value is copied as stored, with its kind and unexpanded.
+                oData = rkOld.GetValue(sValueName, null, RegistryValueOptions.DoNotExpandEnvironmentNames);
+                rkNew.SetValue(sValueName, oData, rkOld.GetValueKind(sValueName));
 
             } //Copy them
+            rkOld.Close();
+            rkNew.Close();
 
             // Subkeys are copied by recursion on the relative paths, so every level ends up under
             // NewKey with the same names.

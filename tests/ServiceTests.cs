@@ -21,6 +21,8 @@ namespace IMailAPI_NET.Tests
                 smtp.KillList = "spam@example.com\r\njunk@example.com";
                 smtp.AcceptList = "partner.example.com\r\nfriend.example.com";
                 smtp.ControlAccessClass.Add("192.0.2.10", "255.255.255.0", "office");
+                DateTime expires = new DateTime(2030, 5, 1, 12, 0, 0);
+                smtp.ControlAccessClass["192.0.2.10"].Expires = expires;
                 smtp.WhiteListClass.Add("198.51.100.7", "", "partner");
                 smtp.RelayAddressesClass.Add("203.0.113.5", "", "relay");
                 smtp.Save();
@@ -35,6 +37,7 @@ namespace IMailAPI_NET.Tests
                 IPAccessFile.IPRecord office = read.ControlAccessClass["192.0.2.10"];
                 Assert.Equal("255.255.255.0", office.Mask.ToString());
                 Assert.Equal("office", office.strComment.Trim());
+                Assert.Equal(expires, office.Expires);
                 Assert.Equal("255.255.255.255", read.WhiteListClass["198.51.100.7"].Mask.ToString());
                 Assert.Equal(1, read.RelayAddressesClass.Count);
 
@@ -45,6 +48,8 @@ namespace IMailAPI_NET.Tests
                 Assert.False(File.Exists(Path.Combine(dir.Path, "smtpd32.acc")));
                 Assert.True(File.Exists(Path.Combine(dir.Path, "accept.txt")));
                 Assert.Equal(0, new SMTPService().RelayAddressesClass.Count);
+                Microsoft.Win32.Registry.SetValue(@"HKEY_LOCAL_MACHINE\system\currentcontrolset\services\smtpd32\parameters", "Port", "2525");
+                Assert.Throws<InvalidCastException>(() => new SMTPService());
             }
         }
 
