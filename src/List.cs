@@ -157,6 +157,7 @@ namespace IMailAPI_NET
             HiveKey=Registry.LocalMachine.OpenSubKey(strKey);
             if (HiveKey==null)
                 return;
+            HiveKey.Close();
 
             DomainData DD=new DomainData(strHost);
 
@@ -543,6 +544,7 @@ namespace IMailAPI_NET
                 if (HiveKey==null)
                     return;
             }
+            HiveKey.Close();
 
             // OwnerAlias is null when Load stopped early, as for a new list. The aliases and file
             // paths are then built here before anything is written.
@@ -1001,9 +1003,8 @@ namespace IMailAPI_NET
 
                         iStart=strLine.IndexOf('\"');
                         iEnd=strLine.LastIndexOf('\"');
-                        // A line with a single quote gives iStart equal to iEnd, and so an empty
-                        // name, which the next check skips.
-                        if (iStart >= 0 && iEnd >= 0)
+                        // A line with a single quote gives iStart equal to iEnd and is skipped.
+                        if (iStart >= 0 && iEnd > iStart)
                         {
                             string strAddress = strLine.Substring(0, iStart);
                             string strName = strLine.Substring(iStart+1, iEnd - iStart - 1);
@@ -1032,8 +1033,8 @@ namespace IMailAPI_NET
         }
                     
         /// <summary>
-        /// Removes the list's registry key and its directory. Errors from either are swallowed, so
-        /// the caller gets no sign of failure.
+        /// Removes the list's registry key and its directory. An error from either is thrown to
+        /// the caller.
         /// </summary>
         public void Delete()
         {
@@ -1062,6 +1063,12 @@ namespace IMailAPI_NET
             }
             catch
             {
+                throw;
+            }
+            finally
+            {
+                if (Hive != null)
+                    Hive.Close();
             }
         }
 

@@ -51,6 +51,7 @@ namespace IMailAPI_NET
 				if(rkDomain != null)
 				{
 					string[] strArray = rkDomain.GetSubKeyNames();
+					rkDomain.Close();
 
 					foreach(string strKeyName in strArray)
 					{

@@ -41,14 +41,15 @@ namespace IMailAPI_NET
 
              this.strDomain = strDomain;
                 strKeyLoc = KeyStart + strDomain + KeyEnd;
-             DefAdminID = (String)Registry.GetValue(strKeyLoc, "DefAdministrator", "");
-                DefListOwner = (String)Registry.GetValue(strKeyLoc, "DefOwner", "");
+                // A missing key (null) reads as the defaults.
+             DefAdminID = (String)Registry.GetValue(strKeyLoc, "DefAdministrator", "") ?? "";
+                DefListOwner = (String)Registry.GetValue(strKeyLoc, "DefOwner", "") ?? "";
                 Int32 n;
                 // The registry holds these as signed DWORDs; casting through Int32 then UInt32
                 // keeps the bit pattern, so a stored -1 reads back as 4294967295.
-                n = (Int32)Registry.GetValue(strKeyLoc, "DefSplit", 0);
+                n = (Int32)(Registry.GetValue(strKeyLoc, "DefSplit", 0) ?? 0);
                 nRecipients = (UInt32)n;
-                n = (Int32)Registry.GetValue(strKeyLoc, "DefLimit", 0);
+                n = (Int32)(Registry.GetValue(strKeyLoc, "DefLimit", 0) ?? 0);
                 nDefMaxSize = (UInt32)n;
 
              if ( dd != null )
@@ -104,8 +105,9 @@ namespace IMailAPI_NET
 
             Registry.SetValue(strKeyLoc, "DefAdministrator", DefAdminID);
             Registry.SetValue(strKeyLoc, "DefOwner", DefListOwner);
-            Registry.SetValue(strKeyLoc, "DefSplit", nRecipients, RegistryValueKind.DWord);
-            Registry.SetValue(strKeyLoc, "DefLimit", nDefMaxSize, RegistryValueKind.DWord);
+            // Written back as the same bit pattern in a signed DWORD.
+            Registry.SetValue(strKeyLoc, "DefSplit", unchecked((Int32)nRecipients), RegistryValueKind.DWord);
+            Registry.SetValue(strKeyLoc, "DefLimit", unchecked((Int32)nDefMaxSize), RegistryValueKind.DWord);
 
             if ( dd != null )
             {

@@ -498,11 +498,12 @@ namespace IMailAPI_NET
 				if (value.Length > 0)
 				{
 					// A leading ':' marks an external file. Only its first line becomes the search
-					// text, and bSearchText stays as it was, so ToString writes only the file.
+					// text, and bSearchText is cleared, so ToString writes only the file.
 					if (value[0] == ':')
 					{
 						strExtFile = value.Substring(1);
 						bExtFile = true;
+						bSearchText = false;
 
 						//This is an external file since it starts with a :
 						//Open the file and set strSearchText to the text found

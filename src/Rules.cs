@@ -225,9 +225,9 @@ namespace IMailAPI_NET
 			}
 			
 			nIndex = strRule.LastIndexOf(':');
-			// A ':' at index 0, or none, means no destination; the conditions are then empty and
-			// the rule is invalid.
-			if(nIndex > 0)
+			// A ':' at index 0, one inside the name, or none, means no destination; the conditions
+			// are then empty and the rule is invalid.
+			if(nIndex > 0 && nIndex >= nTmp1)
 			{
 				strDestination = strRule.Substring(nIndex+1);
 				UpdateDestination(strDestination);
@@ -235,7 +235,7 @@ namespace IMailAPI_NET
 			}
 			else {
 				strDestination = "";
-				nTmp2 = 0;	
+				nTmp2 = nTmp1;	
 			}
 			bool bDone=false;
 			bValid = true;

@@ -123,6 +123,7 @@ namespace IMailAPI_NET
 			if(!File.Exists(strFileName))
 				return bRval;
 
+			// A failure to read or parse is thrown to the caller, so no rule is dropped unseen.
 			StreamReader sRead=null;
 			try{
 				sRead = File.OpenText(strFileName);
@@ -142,10 +143,11 @@ namespace IMailAPI_NET
 					}
 				}
 			}catch{
-				bRval = false;
+				throw;
+			}finally{
+				if(sRead != null)
+					sRead.Close();
 			}
-			if(sRead != null)
-				sRead.Close();
 
 			return bRval;
 		}
@@ -164,7 +166,7 @@ namespace IMailAPI_NET
 			bool bRval = false;
 			try{
 				// Overwrites the whole file; if an exception is thrown midway, the file may be
-				// left partly written.
+				// left partly written, and false is returned.
 				sWrite = File.CreateText(this.strFileName);
 				if(sWrite != null)
 				{
@@ -175,6 +177,7 @@ namespace IMailAPI_NET
 					}
 				}
 			}catch{
+				bRval = false;
 			}
 			if(sWrite != null)
 				sWrite.Close();

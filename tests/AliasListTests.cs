@@ -61,8 +61,10 @@ namespace IMailAPI_NET.Tests
                 settings.DefaultListAdmin = "owner";
                 settings.NoListMessage = "No such list";
                 settings.SyntaxMessage = "Use SUBSCRIBE";
+                settings.DefaultRecipients = uint.MaxValue;
                 settings.Save();
                 ListSettings readSettings = new ListSettings(host);
+                Assert.Equal(uint.MaxValue, readSettings.DefaultRecipients);
                 Assert.Equal("owner", readSettings.DefaultListAdmin);
                 Assert.Equal("No such list\r\n", readSettings.NoListMessage);
                 Assert.Equal("Use SUBSCRIBE\r\n", readSettings.SyntaxMessage);
@@ -102,6 +104,8 @@ namespace IMailAPI_NET.Tests
                 Assert.Equal(5, read.MaxSize);
                 Assert.True(read.AddressExists("ZOE@example.com"));
                 Assert.Equal("Amy", ((List.UserInfo)read.Users[0]).strName);
+                File.AppendAllText(Path.Combine(read.ListDirectory, "users.txt"), "zoe@example.com \"Zoe\r\n");
+                Assert.True(new List(host, "news").AddressExists("zoe@example.com"));
                 Assert.True(new UserData(host, "owner").ListOwner);
 
                 string folder = read.ListDirectory;

@@ -11,7 +11,7 @@ namespace IMailAPI_NET.Tests
         /// <summary>Loads the rules, adds one, changes one, moves one up, saves and reads them back.</summary>
         static void EditAndReadBack(System.Func<RulesCollection> load, string file)
         {
-            File.WriteAllLines(file, Lines);
+            File.WriteAllLines(file, new[] { "<Broken>S~no destination", "<Odd:>S~no destination" }.Concat(Lines));
             RulesCollection rules = load();
             Assert.Equal(2, rules.RulesCount);
             Assert.True(rules[0].Delete);
@@ -23,6 +23,9 @@ namespace IMailAPI_NET.Tests
             RuleElement element = added[added.AddElement()];
             element.To = true;
             element.Contains = true;
+            element.SearchText = "plain";
+            element.SearchText = ":" + file;
+            Assert.Equal("T~:" + file, element.ToString());
             element.SearchText = "lists@example.com";
             added.Destination = "Lists";
             rules[0][0].SearchText = "cheap meds";
