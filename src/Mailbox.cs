@@ -209,10 +209,8 @@ namespace IMailAPI_NET{
 
 
 			try{
-				StreamWriter sw = File.CreateText(strMsgFile);
-				if (sw != null)
+				using (StreamWriter sw = File.CreateText(strMsgFile))
 					sw.Write(strMsg.ToString());
-				sw.Close();
 
 				// The temporary file is deleted whether or not the native add succeeded; an
 				// exception at any step yields 0.
@@ -260,9 +258,9 @@ namespace IMailAPI_NET{
 			catch (Exception){}
 
 			bLoaded = false;
-			// For a directory mailbox, the folder with the same root name is removed recursively;
-			// a failure there makes the whole call return false even if the files were deleted.
-			if (bDirectory){
+			// For a directory mailbox, the folder with the same root name is removed recursively,
+			// only once the files are deleted; a failure there makes the whole call return false.
+			if (bDirectory && bResult){
 				try{
 					Directory.Delete(strRoot, true);
 				}
@@ -295,7 +293,7 @@ namespace IMailAPI_NET{
 			//rename directory
 			if (bDirectory){
 				// Assumes both paths contain a dot; the folder is moved before the file rename,
-				// and a failed move is ignored.
+				// and a failed move fails the rename.
 				nCharPos = strFullPath.LastIndexOf('.');
 				string dirName = strFullPath.Substring(0, nCharPos);
 				nCharPos = strNewPath.LastIndexOf('.');
@@ -303,7 +301,9 @@ namespace IMailAPI_NET{
 				try{
 					Directory.Move(dirName, dirNewName);
                 }
-				catch(Exception){}
+				catch(Exception){
+					return false;
+				}
  			}
 
 			// Fields are updated only when the native rename reports 1; otherwise the object keeps
@@ -323,6 +323,13 @@ namespace IMailAPI_NET{
 					strName = strNewName.Substring(0, nCharPos);
 				else
 					strName = strNewName;
+			}
+			else if (bDirectory){
+				// The folder goes back to its old name when the file rename fails.
+				try{
+					Directory.Move(strNewPath.Substring(0, strNewPath.LastIndexOf('.')), strFullPath.Substring(0, strFullPath.LastIndexOf('.')));
+				}
+				catch(Exception){}
 			}
 			return bResult;
 		}

@@ -13,8 +13,8 @@ namespace IMailAPI_NET
 			private static extern uint SearchStart(ref SearchHelper sHlp);
 			
 			/// <summary>
-			/// This builder is a field, and BuildSearchString only appends to it, so criteria text
-			/// accumulates across SearchMbx calls on the same instance.
+			/// This builder is a field; BuildSearchString empties it first, so each SearchMbx call
+			/// sends only the criteria set at that time.
 			/// </summary>
 			StringBuilder strSearch = new StringBuilder();
 			string strBCC = String.Empty;
@@ -251,6 +251,13 @@ namespace IMailAPI_NET
 			/// </summary>
 			private void BuildSearchString()
 			{
+				strSearch.Length = 0;
+
+				if (bAll)
+				{
+					strSearch.Append("ALL ");
+				}
+
 				if (bAnswered)
 				{
 					strSearch.Append("ANSWERED ");
@@ -313,9 +320,9 @@ namespace IMailAPI_NET
 					// is used only when HeaderValue is non-empty.
 					strSearch.Append("HEADER \"");
 					strSearch.Append(strHeaderValue);
-					strSearch.Append(" \"  \"");
+					strSearch.Append("\" \"");
 					strSearch.Append(strHeaderText);
-					strSearch.Append("\"  ");
+					strSearch.Append("\" ");
 				}
 			
 				// Zero or negative sizes add no term. Numbers are quoted too, for example LARGER
@@ -387,7 +394,7 @@ namespace IMailAPI_NET
 				{
 					strSearch.Append("SMALLER \"");
 					strSearch.Append(nSmaller);
-					strSearch.Append(" \" ");
+					strSearch.Append("\" ");
 				}
 			
 				if (strSubject.Length > 0)

@@ -92,11 +92,12 @@ namespace IMailAPI_NET
 						{
 
 							bOverFlow = true;
-							// Only the inner loop is left, so the second pattern still adds at
-							// least one more file.
 							break;
 						}
 					}
+					// An overflow ends the search, so the second pattern adds no more files.
+					if (bOverFlow)
+						break;
 				}
 			}
 			catch 

@@ -270,7 +270,7 @@ namespace NativeStubs
             { "SMALLER", 1 }, { "SUBJECT", 1 }, { "TEXT", 1 }, { "TO", 1 },
         };
 
-        /// <summary>Each term: the key, then its quoted arguments, trimmed.</summary>
+        /// <summary>Each term: the key, then its quoted arguments as written.</summary>
         static List<string[]> Parse(string pattern)
         {
             List<string[]> terms = new List<string[]>();
@@ -292,7 +292,7 @@ namespace NativeStubs
                     int open = pattern.IndexOf('"', i), close = open < 0 ? -1 : pattern.IndexOf('"', open + 1);
                     if (close < 0)
                         throw new ArgumentException("search argument missing for " + term[0]);
-                    term.Add(pattern.Substring(open + 1, close - open - 1).Trim());
+                    term.Add(pattern.Substring(open + 1, close - open - 1));
                     i = close + 1;
                 }
                 terms.Add(term.ToArray());

@@ -153,8 +153,12 @@ namespace IMailAPI_NET.Tests
                 Assert.Equal(new[] { two.ToString() }, File.ReadAllLines(results));
                 Assert.Equal(2, new MbxSearch { UnSeen = true, HeaderValue = "To", HeaderText = "erin" }.SearchMbx(main.FullPath, results, 10, 0));
                 Assert.Equal(1, new MbxSearch { UnSeen = true }.SearchMbx(main.FullPath, results, 1, 0));
-                Assert.Equal(0, new MbxSearch { From = "carol" }.SearchMbx(main.FullPath, results, 10, 0));
+                MbxSearch reused = new MbxSearch { From = "carol" };
+                Assert.Equal(0, reused.SearchMbx(main.FullPath, results, 10, 0));
                 Assert.Empty(File.ReadAllLines(results));
+                reused.From = "";
+                reused.Seen = true;
+                Assert.Equal(1, reused.SearchMbx(main.FullPath, results, 10, 0));
                 Assert.Equal(0, new MbxSearch { Seen = true, Subject = "Report" }.SearchMbx(main.FullPath, results, 10, 0));
                 string tomorrow = System.DateTime.UtcNow.AddDays(1).ToString("d-MMM-yyyy", System.Globalization.CultureInfo.InvariantCulture);
                 Assert.Equal(0, new MbxSearch { On = tomorrow }.SearchMbx(main.FullPath, results, 10, 0));
