@@ -1034,7 +1034,7 @@ namespace IMailAPI_NET
                     
         /// <summary>
         /// Removes the list's registry key and its directory. An error from either is thrown to
-        /// the caller.
+        /// the caller; a directory that is already gone is not an error.
         /// </summary>
         public void Delete()
         {
@@ -1058,8 +1058,12 @@ namespace IMailAPI_NET
                 }
 
                 // strDirectory is set only by Load, Save or the Name and HostName setters. If none
-                // of them ran, this call fails inside the try.
+                // of them ran, this call throws.
                 Directory.Delete(strDirectory, true);
+            }
+            catch (DirectoryNotFoundException)
+            {
+                // A list whose folder is already gone has nothing more to delete.
             }
             catch
             {
