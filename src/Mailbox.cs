@@ -291,13 +291,14 @@ namespace IMailAPI_NET{
 				strNewPath = strNewName;
 
 			//rename directory
+			string dirName = null, dirNewName = null;
 			if (bDirectory){
 				// Assumes both paths contain a dot; the folder is moved before the file rename,
 				// and a failed move fails the rename.
 				nCharPos = strFullPath.LastIndexOf('.');
-				string dirName = strFullPath.Substring(0, nCharPos);
+				dirName = strFullPath.Substring(0, nCharPos);
 				nCharPos = strNewPath.LastIndexOf('.');
-				string dirNewName = strNewPath.Substring(0, nCharPos);
+				dirNewName = strNewPath.Substring(0, nCharPos);
 				try{
 					Directory.Move(dirName, dirNewName);
                 }
@@ -327,7 +328,7 @@ namespace IMailAPI_NET{
 			else if (bDirectory){
 				// The folder goes back to its old name when the file rename fails.
 				try{
-					Directory.Move(strNewPath.Substring(0, strNewPath.LastIndexOf('.')), strFullPath.Substring(0, strFullPath.LastIndexOf('.')));
+					Directory.Move(dirNewName, dirName);
 				}
 				catch(Exception){}
 			}
