@@ -128,7 +128,7 @@
            
           // Get the peer list
           String keyString;
-          keyString = @"HKEY_LOCAL_MACHINE\software\priveren\imail\domains\" + sHostInfo.szHostName;
+          keyString = strHKLM + @"\" + strKey + sHostInfo.szHostName;
           // This is null when the key or value is absent. SaveHost treats null as "remove the
           // PeerList value".
           strPeerList = (string[])Registry.GetValue(keyString, "PeerList", null);
@@ -232,15 +232,15 @@
 
         while(!b)
         {
-          RegistryKey key1;
-          key1 = key.OpenSubKey(strKey+@"$virtual"+i.ToString());
-          if (key1 == null)
+          RegistryKey virtualKey;
+          virtualKey = key.OpenSubKey(strKey+@"$virtual"+i.ToString());
+          if (virtualKey == null)
           {
            b = true;
           }
           else
           {
-            key1.Close();
+            virtualKey.Close();
             i++;
           }
         }
@@ -282,35 +282,35 @@
 
         // Fix up the registry key if the IP or host
         // changed
-        RegistryKey yoKey;
+        RegistryKey localMachine;
         
         // A rename copies the whole old registry tree to the new name before deleting the old one.
         // The IP key's "Official" value is updated here only when the IP is not also changing,
         // because the IP block below writes it anyway.
         if(bChangedHost && !bNew)
         {          
-          yoKey = Registry.LocalMachine;
-          Utility.CopyRegKey(strKey+strOldHost, strKey+sHostInfo.szHostName, strHKLM, yoKey);
+          localMachine = Registry.LocalMachine;
+          Utility.CopyRegKey(strKey+strOldHost, strKey+sHostInfo.szHostName, strHKLM, localMachine);
 
           if(!bChangedIP)
           {
             Registry.SetValue(strHKLM+@"\"+strKey+IPAddress, "Official", sHostInfo.szHostName);
           }
 
-          yoKey.DeleteSubKeyTree(strKey+strOldHost);
+          localMachine.DeleteSubKeyTree(strKey+strOldHost);
           bChangedHost = false;
 
           // Check to see if we are the default host, if so switch
           // So that the new name is the default host
           string strDefHost;
-          strDefHost = Registry.GetValue(@"HKEY_LOCAL_MACHINE\software\priveren\imail\global", 
+          strDefHost = Registry.GetValue(strHKLM + strGlobalKey, 
                                         "defhost", "").ToString();
 
           // The global default host follows the rename, compared without regard to case. Otherwise
           // it would name a host key that no longer exists.
           if(String.Compare(strDefHost,strOldHost,true) == 0)
           {
-            Registry.SetValue(@"HKEY_LOCAL_MACHINE\software\priveren\imail\global", 
+            Registry.SetValue(strHKLM + strGlobalKey, 
                             "defhost", sHostInfo.szHostName);
           }
         }
@@ -323,14 +323,14 @@
           {
             sHostInfo.szIPAddr = FindVirtualIPAddress();
           }
-          yoKey = Registry.LocalMachine;
+          localMachine = Registry.LocalMachine;
           // The new IP key is created before the old one is deleted. DeleteSubKey throws if the
           // old key has subkeys.
-          yoKey.CreateSubKey(strKey+IPAddress).Close();
+          localMachine.CreateSubKey(strKey+IPAddress).Close();
 
           Registry.SetValue(strHKLM+@"\"+strKey+IPAddress, "Official", sHostInfo.szHostName);
                         
-          yoKey.DeleteSubKey(strKey+strOldIP);
+          localMachine.DeleteSubKey(strKey+strOldIP);
 
           bChangedIP = false;
         }
@@ -344,10 +344,10 @@
             (String.Compare("virtual", IPAddress, true)==0 || String.Compare("$virtual", IPAddress, true)==0) )
           sHostInfo.szIPAddr = FindVirtualIPAddress();
 
-        string strITFkeybash;
-        strITFkeybash = @"HKEY_LOCAL_MACHINE\software\priveren\imail\domains\" + sHostInfo.szHostName;
+        string strHostKey;
+        strHostKey = strHKLM + @"\" + strKey + sHostInfo.szHostName;
         if(strPeerList != null)
-          Registry.SetValue(strITFkeybash, "PeerList", strPeerList);
+          Registry.SetValue(strHostKey, "PeerList", strPeerList);
         else
         {
           try
@@ -381,12 +381,12 @@
         string strDefHost;
         // The global default host is cleared before the native delete runs, so it stays cleared
         // even if that delete fails.
-        strDefHost = Registry.GetValue(@"HKEY_LOCAL_MACHINE\software\priveren\imail\global", 
+        strDefHost = Registry.GetValue(strHKLM + strGlobalKey, 
                                         "defhost", "").ToString();
 
         if(String.Compare(strDefHost,sHostInfo.szHostName,true) == 0)
         {
-          Registry.SetValue(@"HKEY_LOCAL_MACHINE\software\priveren\imail\global", 
+          Registry.SetValue(strHKLM + strGlobalKey, 
                           "defhost", "");
         }
 
@@ -437,9 +437,9 @@
 
         // Asks with every flag in the low 28 bits and treats bit 0x40000000 of the reply as
         // "authorized". The other returned flags are dropped.
-        ret = AuthorizedUser(ref sHostInfo, UserID, Password, 0x0FFFFFFF, "", "", new System.IntPtr(0));      
+        ret = AuthorizedUser(ref sHostInfo, UserID, Password, UserData.IUE_FLAG_ACTIVEMASK, "", "", new System.IntPtr(0));      
 
-        if((ret & 0x40000000) != 0)
+        if((ret & UserData.IUE_FLAG_AUTHORIZED) != 0)
           return true;
 
         return false;
@@ -457,7 +457,7 @@
       {
         // Check to see if we are the default host
         string strDefHost;
-        strDefHost = Registry.GetValue(@"HKEY_LOCAL_MACHINE\software\priveren\imail\global", 
+        strDefHost = Registry.GetValue(strHKLM + strGlobalKey, 
           "defhost", "").ToString();
 
         if(String.Compare(strDefHost,sHostInfo.szHostName,true) == 0)
@@ -488,12 +488,12 @@
         
         // Holds up to 256 characters. HostBuffer is replaced only on success, so on failure the
         // caller's buffer is left unchanged.
-        System.Text.StringBuilder yoStr = new System.Text.StringBuilder(256);
+        System.Text.StringBuilder sbAliasedHost = new System.Text.StringBuilder(256);
 
-        b = LocateAliasedHost (yoStr, new System.Text.StringBuilder(HostName));
+        b = LocateAliasedHost (sbAliasedHost, new System.Text.StringBuilder(HostName));
 
         if(b)
-          HostBuffer = yoStr;
+          HostBuffer = sbAliasedHost;
 
         return b;
       }// FindAliasedHost
@@ -917,13 +917,13 @@
       public bool IMEnabled
       {
         // The stored flag means "disabled", so a set bit 0x2000 reads as false.
-        get {return (((int)IHE_FLAG_DISABLEIM & sHostInfo.nFlags) == (int)IHE_FLAG_DISABLEIM) ? false : true;}
+        get {return ((IHE_FLAG_DISABLEIM & sHostInfo.nFlags) == IHE_FLAG_DISABLEIM) ? false : true;}
         set 
         {
           if(value)
-            sHostInfo.nFlags &= ~((Int32)IHE_FLAG_DISABLEIM);
+            sHostInfo.nFlags &= ~IHE_FLAG_DISABLEIM;
           else
-            sHostInfo.nFlags |= ((Int32)IHE_FLAG_DISABLEIM);
+            sHostInfo.nFlags |= IHE_FLAG_DISABLEIM;
         }
       }// IMEnabled
 
@@ -1320,23 +1320,23 @@
 
         // Builds a "#|#|#|" list with a trailing '|'. Values above Int32.MaxValue become negative
         // after the cast, so 4294967295 is written as -1.
-        foreach(uint uiTmp in MsgIDs)
+        foreach(uint uiID in MsgIDs)
         {
           // Convert uint to int since that is how they are representated.
-          nID = (int)uiTmp;
+          nID = (int)uiID;
 
           MsgList.Append(nID);
           MsgList.Append("|");
         }
 
         // Call Lib
-        int ret1 = (int)MbxMoveMessages(  FromPath, 
+        int nResult = MbxMoveMessages(  FromPath, 
                                           ToPath, 
                                           MsgList, 
                                           bByUIDL, 
                                           bDelete);
         // Only a positive native result counts as success. Zero and negative values return false.
-        if(ret1 > 0)
+        if(nResult > 0)
           ret = true;
 
         return ret;

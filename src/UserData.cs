@@ -22,9 +22,9 @@ namespace IMailAPI_NET
         private const int IUE_FLAG_LADM = 0x400;
         private const int IUE_FLAG_USERMODIFY = 0x1000;
         private const int IUE_FLAG_DISABLEIM = 0x2000;
-        private const int IUE_FLAG_ACTIVEMASK = 0x0FFFFFFF;
+        internal const int IUE_FLAG_ACTIVEMASK = 0x0FFFFFFF;
         private const int IUE_FLAG_INCPWD = 0x10000000;
-        private const int IUE_FLAG_AUTHORIZED = 0x40000000;
+        internal const int IUE_FLAG_AUTHORIZED = 0x40000000;
 
         #endregion
     
@@ -54,16 +54,15 @@ namespace IMailAPI_NET
         bool bXMLLoaded = false;
         int nComposeStyle = 0;
         const string XMLFileName = @"\preferences.config";
-        int nDeleteOptions = (int)0; 
-        bool
-        bUserLoaded = false;
+        int nDeleteOptions = 0;
+        bool bUserLoaded = false;
         string strDomain;
         string strServer;
         string strUserName;
         public IMAILUSERENTRY sUserInfo;
 
         bool bShowPreviewMessage = true; //Show preview message
-        int nComposeIn = (int)1; //Specify message compose window size
+        int nComposeIn = 1; //Specify message compose window size
         string strMsgCharSet = "UTF-8"; //Specify character set
         bool bIncludeOriginalForward = true; //Include original message when forwarding
         bool bIncludeAttachments = true;  //Include attachements
@@ -399,13 +398,13 @@ namespace IMailAPI_NET
                 strTemp = strTemp.Substring(0, nIndx);
 
             string 
-            sInfoMgrA = this.UserDir + '\\' + strTemp + ".inf",
-            sInfoMgrB = this.UserDir + '\\' + strTemp + ".old";
+            sInfoMgr = this.UserDir + '\\' + strTemp + ".inf",
+            sOldInfoMgr = this.UserDir + '\\' + strTemp + ".old";
 
             // A mailbox name containing ".." or a rooted path can resolve outside the user
             // directory. Checking the .inf path also guards the .old path, because both share the
             // same directory and stem.
-            if (!IsInUserDir(sInfoMgrA))
+            if (!IsInUserDir(sInfoMgr))
                 return "";
             
             StringBuilder strText = new StringBuilder();
@@ -416,10 +415,10 @@ namespace IMailAPI_NET
                 StreamReader srStream;
                 string strFile;
 
-                if (File.Exists(sInfoMgrA))
-                    strFile = sInfoMgrA;
-                else if (File.Exists(sInfoMgrB))
-                    strFile = sInfoMgrB;
+                if (File.Exists(sInfoMgr))
+                    strFile = sInfoMgr;
+                else if (File.Exists(sOldInfoMgr))
+                    strFile = sOldInfoMgr;
                 else
                     return "";
 
@@ -451,14 +450,14 @@ namespace IMailAPI_NET
             if (nIndx >= 0)
                 strTemp = strTemp.Substring(0, nIndx);
 
-            string sInfoMgrA = this.UserDir + '\\' + strTemp + ".inf";
-            if (!IsInUserDir(sInfoMgrA))
+            string sInfoMgr = this.UserDir + '\\' + strTemp + ".inf";
+            if (!IsInUserDir(sInfoMgr))
                 return;
             try
             {
                 StreamWriter swStream;
 
-                swStream = File.CreateText(sInfoMgrA);
+                swStream = File.CreateText(sInfoMgr);
                 if (swStream != null)
                 {
                     swStream.WriteLine(value);
@@ -483,11 +482,11 @@ namespace IMailAPI_NET
                 strTemp = strTemp.Substring(0, nIndx);
 
             string
-            sInfoMgrA = this.UserDir + '\\' + strTemp + ".fwd",
-            sInfoMgrB = this.UserDir + '\\' + strTemp + ".oldfwd";
+            sInfoMgrFwd = this.UserDir + '\\' + strTemp + ".fwd",
+            sOldInfoMgrFwd = this.UserDir + '\\' + strTemp + ".oldfwd";
             string strText ="";
 
-            if (!IsInUserDir(sInfoMgrA))
+            if (!IsInUserDir(sInfoMgrFwd))
                 return strText;
 
 
@@ -496,10 +495,10 @@ namespace IMailAPI_NET
                 StreamReader srStream;
                 string strFile;
 
-                if (File.Exists(sInfoMgrA))
-                    strFile = sInfoMgrA;
-                else if (File.Exists(sInfoMgrB))
-                    strFile = sInfoMgrB;
+                if (File.Exists(sInfoMgrFwd))
+                    strFile = sInfoMgrFwd;
+                else if (File.Exists(sOldInfoMgrFwd))
+                    strFile = sOldInfoMgrFwd;
                 else
                     return "";
 
@@ -527,26 +526,26 @@ namespace IMailAPI_NET
             if (nIndx >= 0)
                 strTemp = strTemp.Substring(0, nIndx);
 
-            string sInfoMgrA = this.UserDir + '\\' + strTemp + ".fwd";
+            string sInfoMgrFwd = this.UserDir + '\\' + strTemp + ".fwd";
 
             // Whitespace-only input deletes the forward file rather than writing an empty one.
             value = value.Trim();
-            if (!IsInUserDir(sInfoMgrA))
+            if (!IsInUserDir(sInfoMgrFwd))
                 return;
             try
             {
 
                 if (value.Length == 0)
                 {
-                    if (File.Exists(sInfoMgrA))
-                        File.Delete(sInfoMgrA);
+                    if (File.Exists(sInfoMgrFwd))
+                        File.Delete(sInfoMgrFwd);
 
                     return;
                 }
 
                 StreamWriter swStream;
 
-                swStream = File.CreateText(sInfoMgrA);
+                swStream = File.CreateText(sInfoMgrFwd);
                 if (swStream != null)
                 {
                     swStream.WriteLine(value);
@@ -570,12 +569,12 @@ namespace IMailAPI_NET
             if (nIndx >= 0)
                 strTemp = strTemp.Substring(0, nIndx);
 
-            string sInfoMgrA = this.UserDir + '\\' + strTemp + ".inf";
+            string sInfoMgr = this.UserDir + '\\' + strTemp + ".inf";
 
-            if (!IsInUserDir(sInfoMgrA))
+            if (!IsInUserDir(sInfoMgr))
                 return false;
 
-            if (File.Exists(sInfoMgrA))
+            if (File.Exists(sInfoMgr))
                 return true;
 
             return false;
@@ -1365,8 +1364,8 @@ namespace IMailAPI_NET
                 {
                     //We first want to make sure the Vacation folder exist
                     //Otherwise the file can't be created
-                    DirectoryInfo tInfo = new DirectoryInfo(this.UserDir);
-                    if(!tInfo.Exists)
+                    DirectoryInfo uDir = new DirectoryInfo(this.UserDir);
+                    if(!uDir.Exists)
                         Directory.CreateDirectory(UserDir);
 
                     if (value.Length > 0)
