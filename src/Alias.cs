@@ -31,10 +31,6 @@ namespace IMailAPI_NET
         /// </summary>
         private string RegKeyEnd = "\\users\\_aliases";
 
-        /// <summary>
-        /// Declared but never read in this class.
-        /// </summary>
-        StringBuilder strResolve = new StringBuilder();
         private string RegValue = "";
         string strFile = "";
 

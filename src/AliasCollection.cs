@@ -52,9 +52,9 @@ namespace IMailAPI_NET
 				string[] saRegistryValues = subKey.GetValueNames();
 				subKey.Close();
 				Alias alias;
-				foreach(string a1 in saRegistryValues)
+				foreach(string strName in saRegistryValues)
 				{
-					alias = new Alias(a1, strHost);
+					alias = new Alias(strName, strHost);
 					array.Add(alias);
 
 				}

@@ -156,7 +156,7 @@ namespace IMailAPI_NET
 			UserArray.Clear();
 
 			//data holder
-			IMAILUSERDATA UserData;
+			IMAILUSERDATA sUserData;
 
 			// If the domain does not load, the collection is left empty and the method returns
 			// false.
@@ -167,12 +167,12 @@ namespace IMailAPI_NET
 			
 			int nHandle;
 
-			UserData = new IMAILUSERDATA();
+			sUserData = new IMAILUSERDATA();
 				
 			//the account #
-			IMailAPI_NET.UserData u = new IMailAPI_NET.UserData();
+			UserData u = new UserData();
 
-			nHandle = GetFirstIMailUserEntry(ref u.sUserInfo, ref domain.sHostInfo, ref UserData, "");
+			nHandle = GetFirstIMailUserEntry(ref u.sUserInfo, ref domain.sHostInfo, ref sUserData, "");
 			
 			// A negative handle means there are no entries; otherwise the handle returned by each
 			// call is passed to the next one until -1 comes back.
@@ -193,8 +193,8 @@ namespace IMailAPI_NET
 					u.IsUserLoaded = true;
 
 					//create a new object cuz when you do u.function() it fix the pointers to the BSTR to the current object!!!!!!!!
-					u = new IMailAPI_NET.UserData();					
-					nResult = GetNextIMailUserEntry(ref u.sUserInfo, ref domain.sHostInfo, nHandle, ref UserData, "");
+					u = new UserData();					
+					nResult = GetNextIMailUserEntry(ref u.sUserInfo, ref domain.sHostInfo, nHandle, ref sUserData, "");
 					nHandle = nResult;
 
 				}while(nResult!=-1);				

@@ -49,18 +49,18 @@ namespace IMailAPI_NET
         public static ArrayList AvailableIpAddressList()
         {
             // Dns.GetHostAddresses with an empty name returns the addresses of the local host.
-            IPAddress[] ia = Dns.GetHostAddresses("");
+            IPAddress[] addresses = Dns.GetHostAddresses("");
             ArrayList alList = new ArrayList();
 
             // An address is offered only when no domain key named after it holds an "Official"
             // value, so addresses already bound to a domain are left out.
-            foreach (IPAddress tmp in ia)
+            foreach (IPAddress address in addresses)
             {
                 // Registry.GetValue returns null both when the key is missing and when the value
                 // is missing, so either case counts as available.
-                if (Registry.GetValue((@"HKEY_LOCAL_MACHINE\software\priveren\imail\domains\" + tmp.ToString()), "Official", null) == null)
+                if (Registry.GetValue((@"HKEY_LOCAL_MACHINE\software\priveren\imail\domains\" + address.ToString()), "Official", null) == null)
                 {
-                    alList.Add(tmp.ToString());
+                    alList.Add(address.ToString());
                 }
             }
             return alList;
@@ -85,11 +85,11 @@ namespace IMailAPI_NET
                 return;
 
             //Get the Values from the Old Key
-            string[] a1sValuenames = rkOld.GetValueNames();
-            string[] a1sKeys = rkOld.GetSubKeyNames();
+            string[] saValueNames = rkOld.GetValueNames();
+            string[] saSubKeys = rkOld.GetSubKeyNames();
 
             //Copy the Values to the New Key
-            foreach (string sValueName in a1sValuenames)
+            foreach (string sValueName in saValueNames)
             {
                 // Each value is copied as stored, with its kind and unexpanded.
                 oData = rkOld.GetValue(sValueName, null, RegistryValueOptions.DoNotExpandEnvironmentNames);
@@ -101,7 +101,7 @@ namespace IMailAPI_NET
 
             // Subkeys are copied by recursion on the relative paths, so every level ends up under
             // NewKey with the same names.
-            foreach (string sKey in a1sKeys)
+            foreach (string sKey in saSubKeys)
             {
                 CopyRegKey(OldKey + '\\' + sKey, NewKey + '\\' + sKey, Root, rk);
             }
