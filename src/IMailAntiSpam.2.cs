@@ -50,7 +50,7 @@ namespace IMailAPI_NET
       // Error 1: an empty domain name is rejected because these settings exist only per domain.
       if (m_strDomainName.Length == 0)
       {
-        throw new IMailAppException(1);
+        throw new IMailAppException(ErrorCode.NoDomainInContext);
       }
 
       RegistryKey domainKey = null;
@@ -89,7 +89,7 @@ namespace IMailAPI_NET
     {
       if (m_strDomainName.Length == 0)
       {
-        throw new IMailAppException(1);
+        throw new IMailAppException(ErrorCode.NoDomainInContext);
       }
 
       RegistryKey domainKey = null;
@@ -168,7 +168,7 @@ namespace IMailAPI_NET
     {
       if (domainKey == null)
       {
-        throw new IMailAppException(2);
+        throw new IMailAppException(ErrorCode.OpenDomainRegKeyErr);
       }
 
       try
@@ -189,7 +189,7 @@ namespace IMailAPI_NET
     {
       if (domainKey == null)
       {
-        throw new IMailAppException(2);
+        throw new IMailAppException(ErrorCode.OpenDomainRegKeyErr);
       }
 
       try

@@ -82,7 +82,7 @@ namespace IMailAPI_NET
 
             if (rk == null)
             {
-                throw new IMailAppException(10);
+                throw new IMailAppException(ErrorCode.OpenGlobalRegKeyErr);
             }
 
             try
@@ -133,7 +133,7 @@ namespace IMailAPI_NET
 
             if (rk == null)
             {
-                throw new IMailAppException(10);
+                throw new IMailAppException(ErrorCode.OpenGlobalRegKeyErr);
             }
 
             try
@@ -252,7 +252,7 @@ namespace IMailAPI_NET
         {
             if (m_strDomainName.Length == 0)
             {
-                throw new IMailAppException(1);
+                throw new IMailAppException(ErrorCode.NoDomainInContext);
             }
 
             RegistryKey rk = null;
@@ -279,7 +279,7 @@ namespace IMailAPI_NET
             if (m_strPrefix.Length == 0)
             {
                 rk.Close();
-                throw new IMailAppException(7);
+                throw new IMailAppException(ErrorCode.NoPrefix);
             }
 
             try
@@ -391,7 +391,7 @@ namespace IMailAPI_NET
         {
             if (m_strDomainName.Length == 0)
             {
-                throw new IMailAppException(1);
+                throw new IMailAppException(ErrorCode.NoDomainInContext);
             }
 
             RegistryKey rk = null;
@@ -416,7 +416,7 @@ namespace IMailAPI_NET
             if (m_strPrefix.Length == 0)
             {
                 rk.Close();
-                throw new IMailAppException(7);
+                throw new IMailAppException(ErrorCode.NoPrefix);
             }
 
             try

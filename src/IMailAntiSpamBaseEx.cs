@@ -53,7 +53,7 @@ namespace IMailAPI_NET
 			// An empty domain name is rejected before any registry access.
 			if (m_strDomainName.Length == 0)
 			{
-				throw(new IMailAppException(1));
+				throw(new IMailAppException(ErrorCode.NoDomainInContext));
 			}
 
 			RegistryKey domainKey = null;
@@ -91,7 +91,7 @@ namespace IMailAPI_NET
 		{
 			if (m_strDomainName.Length == 0)
 			{
-				throw(new IMailAppException(1));
+				throw(new IMailAppException(ErrorCode.NoDomainInContext));
 			}
 
 			RegistryKey domainKey = null;

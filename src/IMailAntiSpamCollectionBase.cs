@@ -132,7 +132,7 @@ namespace IMailAPI_NET
 		{
 			//First attempt to find the file path
 			if (m_strDomainName.Length == 0)
-				throw new IMailAppException(1);
+				throw new IMailAppException(ErrorCode.NoDomainInContext);
 
 			// The list file lives at <TopDir>\<base>.txt, where TopDir comes from the domain key;
 			// a missing TopDir raises error 5.
@@ -148,10 +148,10 @@ namespace IMailAPI_NET
 			}
 			if (strTopDir == null || strTopDir.Length == 0)
 			{
-				throw new IMailAppException(5);
+				throw new IMailAppException(ErrorCode.NoTopDir);
 			}
 			if (m_strBase.Length == 0)
-				throw new IMailAppException(8);
+				throw new IMailAppException(ErrorCode.NoBase);
 
 			string strFilePath = strTopDir + "\\" + m_strBase + ".txt";
 
@@ -202,7 +202,7 @@ namespace IMailAPI_NET
 		public bool Save()
 		{
 			if (m_strDomainName.Length == 0)
-				throw new IMailAppException(1);
+				throw new IMailAppException(ErrorCode.NoDomainInContext);
 
 			string strDomainKey = @"HKEY_LOCAL_MACHINE\Software\Priveren\IMail\Domains\" + m_strDomainName;
 
@@ -216,10 +216,10 @@ namespace IMailAPI_NET
 			}
 			if (strTopDir == null || strTopDir.Length == 0)
 			{
-				throw new IMailAppException(5);
+				throw new IMailAppException(ErrorCode.NoTopDir);
 			}
 			if (m_strBase.Length == 0)
-				throw new IMailAppException(8);
+				throw new IMailAppException(ErrorCode.NoBase);
 
 			m_strFilePath = strTopDir + "\\" + m_strBase + ".txt";
 			string strMutexGuid = m_strDomainName + "-" + m_strBase;

@@ -139,7 +139,7 @@ namespace IMailAPI_NET
 				m_bInit = Init();
 			}
 			if (m_strDomainName.Length == 0)
-				throw new IMailAppException(1);
+				throw new IMailAppException(ErrorCode.NoDomainInContext);
 
 			RegistryKey domainKey = null;
 			try
@@ -161,7 +161,7 @@ namespace IMailAPI_NET
 			if (m_strPrefix.Length == 0)
 			{
 				domainKey.Close();
-				throw new IMailAppException(7);
+				throw new IMailAppException(ErrorCode.NoPrefix);
 			}
 			try
 			{
@@ -252,7 +252,7 @@ namespace IMailAPI_NET
         public bool Save()
         {
             if (m_strDomainName.Length == 0)
-                throw new IMailAppException(1);
+                throw new IMailAppException(ErrorCode.NoDomainInContext);
 
             RegistryKey domainKey = null;
             try
@@ -273,7 +273,7 @@ namespace IMailAPI_NET
             if (m_strPrefix.Length == 0)
             {
                 domainKey.Close();
-                throw new IMailAppException(7);
+                throw new IMailAppException(ErrorCode.NoPrefix);
             }
             try
             {

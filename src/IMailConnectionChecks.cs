@@ -70,7 +70,7 @@ namespace IMailAPI_NET
 		public override bool Load(ref RegistryKey domainKey)
 		{
 			if (domainKey == null)
-				throw new IMailAppException(2);
+				throw new IMailAppException(ErrorCode.OpenDomainRegKeyErr);
 
 			// Reject count
 			try
@@ -129,7 +129,7 @@ namespace IMailAPI_NET
 		public override bool Save(ref RegistryKey domainKey)
 		{
 			if (domainKey == null)
-				throw new IMailAppException(2);
+				throw new IMailAppException(ErrorCode.OpenDomainRegKeyErr);
 
 			// Booleans are written as DWORD 0/1 so that Load's Convert.ToBoolean reads them back.
 			// On failure, values written before the error remain in the registry.

@@ -495,7 +495,7 @@ namespace IMailAPI_NET
                 // value unchanged.
                 if (value != 1 && value != 2)
                 {
-                    throw (new IMailAppException(6));
+                    throw (new IMailAppException(ErrorCode.ABMsgUseInvalid));
                 }
                 m_lUse = value;
             }
@@ -526,11 +526,11 @@ namespace IMailAPI_NET
 			// so its own would never be read back: saving is refused with error 4.
 			if(m_lUse == 1 && String.Compare(m_strDomainName, m_strPrimaryDomainName, true) != 0)
 			{
-				throw(new IMailAppException(4));
+				throw(new IMailAppException(ErrorCode.ABMsgPrimaryMsgSave));
 			}
 			if(m_strDomainName.Length == 0)
 			{
-				throw(new IMailAppException(1));
+				throw(new IMailAppException(ErrorCode.NoDomainInContext));
 			}
             // opening up the TopDir attribute of the domain.
 			string strKey = "Software\\Priveren\\IMail\\Domains\\" + m_strDomainName;
@@ -553,7 +553,7 @@ namespace IMailAPI_NET
 
 			if(aCurrentKey == null)
 			{
-				throw(new IMailAppException(2));
+				throw(new IMailAppException(ErrorCode.OpenDomainRegKeyErr));
 			}
 			
 			string strCFFile = string.Empty;
@@ -627,7 +627,7 @@ namespace IMailAPI_NET
 		{
 			if(domainKey == null)
 			{
-				throw(new IMailAppException(2));
+				throw(new IMailAppException(ErrorCode.OpenDomainRegKeyErr));
 			}
 			try
 			{
@@ -704,7 +704,7 @@ namespace IMailAPI_NET
 			// falling back to the default message.
 			if(m_strTopDir.Length == 0)
 			{
-				throw(new IMailAppException(5));
+				throw(new IMailAppException(ErrorCode.NoTopDir));
 			}
 
             string strCFFile = m_strTopDir + "\\ab-message.txt";
@@ -806,7 +806,7 @@ namespace IMailAPI_NET
 		{
 			if(domainKey == null)
 			{
-				throw(new IMailAppException(2));
+				throw(new IMailAppException(ErrorCode.OpenDomainRegKeyErr));
 			}
 
 			try

@@ -175,8 +175,8 @@ namespace IMailAPI_NET
 
 		#region extern method invocations
 		/// <summary>
-		/// Creates the native handle only once. A handle still 0 after blcInit is reported as 16
-		/// instead of throwing.
+		/// Creates the native handle only once. A handle still 0 after blcInit is reported as
+		/// InternalObjectErr instead of throwing.
 		/// </summary>
 		protected int Init()
 		{
@@ -192,7 +192,7 @@ namespace IMailAPI_NET
 				}
 				if (m_hBLC == 0)
 				{
-					return 16;  //  ERROR_NOT_ENOUGH_MEMORY;
+					return ErrorCode.InternalObjectErr;
 				}
 			}
 			return 0;
@@ -307,13 +307,13 @@ namespace IMailAPI_NET
         }
         
         /// <summary>
-        /// Returns 17 without saving when there is no native handle, for example after Term.
+        /// Returns BlackListCheckerErr without saving when there is no native handle, for example after Term.
         /// </summary>
         public int Save()
         {
             if (m_hBLC == 0)
             {
-                return 17;  // ERROR_NOT_READY;
+                return ErrorCode.BlackListCheckerErr;
             }
             
             blcSave(m_hBLC);

@@ -170,7 +170,7 @@ namespace IMailAPI_NET
 			if (domainKey == null)
 			{
 				// A null key means the domain's registry key could not be opened.
-				throw(new IMailAppException(2));
+				throw(new IMailAppException(ErrorCode.OpenDomainRegKeyErr));
 			}
 
 			// remember to set the default.
@@ -207,7 +207,7 @@ namespace IMailAPI_NET
 		{
 			if (domainKey == null)
 			{
-				throw(new IMailAppException(2));
+				throw(new IMailAppException(ErrorCode.OpenDomainRegKeyErr));
 			}
 
 			try

@@ -85,7 +85,7 @@ namespace IMailAPI_NET
 		public override bool Load(ref RegistryKey domainKey)
 		{
 			if (domainKey == null)
-				throw new IMailAppException(2);
+				throw new IMailAppException(ErrorCode.OpenDomainRegKeyErr);
 
 			try
 			{
@@ -115,7 +115,7 @@ namespace IMailAPI_NET
 		public override bool Save(ref RegistryKey domainKey)
 		{
 			if (domainKey == null)
-				throw new IMailAppException(2);
+				throw new IMailAppException(ErrorCode.OpenDomainRegKeyErr);
 
 			try
 			{

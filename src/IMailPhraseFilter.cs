@@ -83,7 +83,7 @@ namespace IMailAPI_NET
 		public override bool Load(ref RegistryKey domainKey)
 		{
 			if (domainKey == null)
-				throw new IMailAppException(2);
+				throw new IMailAppException(ErrorCode.OpenDomainRegKeyErr);
 
 			try
 			{
@@ -139,7 +139,7 @@ namespace IMailAPI_NET
 		public override bool Save(ref RegistryKey domainKey)
 		{
 			if (domainKey == null)
-				throw new IMailAppException(2);
+				throw new IMailAppException(ErrorCode.OpenDomainRegKeyErr);
 
 			try
 			{

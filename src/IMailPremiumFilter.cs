@@ -31,7 +31,7 @@
       {
         if(domainKey == null)
         {
-          throw new IMailAppException(2);
+          throw new IMailAppException(ErrorCode.OpenDomainRegKeyErr);
         }
 
         try
@@ -63,7 +63,7 @@
 
         if(strTopDir.Length == 0)
         {
-          throw new IMailAppException(5);
+          throw new IMailAppException(ErrorCode.NoTopDir);
         }
 
         return true;
@@ -80,7 +80,7 @@
       {
         if(domainKey == null)
         {
-          throw new IMailAppException(2);
+          throw new IMailAppException(ErrorCode.OpenDomainRegKeyErr);
         }
 
         try

@@ -180,7 +180,7 @@ namespace IMailAPI_NET
 
 			// Error code 13 is the shared response of all accessors to an lResult outside
 			// SPFResult.
-			throw new IMailAppException( 13 );
+			throw new IMailAppException( ErrorCode.InvalidSPFResult );
 		}
 
 		//-------------------------------------------------------
@@ -230,7 +230,7 @@ namespace IMailAPI_NET
 				}
 				default:
 				{
-					throw new IMailAppException( 13 );
+					throw new IMailAppException( ErrorCode.InvalidSPFResult );
 				}
 			}
 
@@ -275,7 +275,7 @@ namespace IMailAPI_NET
 				}
 			}
 
-			throw new IMailAppException( 13 );
+			throw new IMailAppException( ErrorCode.InvalidSPFResult );
 		}
 
 		//-------------------------------------------------------
@@ -323,7 +323,7 @@ namespace IMailAPI_NET
 				}
 				default:
 				{
-					throw new IMailAppException( 13 );
+					throw new IMailAppException( ErrorCode.InvalidSPFResult );
 				}
 			}
 
@@ -368,7 +368,7 @@ namespace IMailAPI_NET
 				}
 			}
 
-			throw new IMailAppException( 13 );
+			throw new IMailAppException( ErrorCode.InvalidSPFResult );
 		}
 
 		//-------------------------------------------------------
@@ -416,7 +416,7 @@ namespace IMailAPI_NET
 				}
 				default:
 				{
-					throw new IMailAppException( 13 );
+					throw new IMailAppException( ErrorCode.InvalidSPFResult );
 				}
 			}
 
@@ -486,7 +486,7 @@ namespace IMailAPI_NET
 				}
 			}
 
-			throw new IMailAppException( 13 );
+			throw new IMailAppException( ErrorCode.InvalidSPFResult );
 		}
 
 		//-------------------------------------------------------
@@ -534,7 +534,7 @@ namespace IMailAPI_NET
 				}
 				default:
 				{
-					throw new IMailAppException( 13 );
+					throw new IMailAppException( ErrorCode.InvalidSPFResult );
 				}
 			}
 

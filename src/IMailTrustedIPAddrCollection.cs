@@ -189,9 +189,9 @@ namespace IMailAPI_NET
 			try
 			{
 				if (Utility.IsValidIPAddress(trustedIPAddr.Address) == false)
-					throw new IMailAppException(11);
+					throw new IMailAppException(ErrorCode.InvalidIPAddress);
 				if (Utility.IsValidMask(trustedIPAddr.Mask) == false)
-					throw new IMailAppException(12);
+					throw new IMailAppException(ErrorCode.InvalidMask);
 
 				// Duplicates are detected with Equals. A duplicate still returns true but is not
 				// added.

@@ -63,7 +63,7 @@ namespace IMailAPI_NET
 		{
 			if (domainKey == null)
 			{
-				throw(new IMailAppException(2));
+				throw(new IMailAppException(ErrorCode.OpenDomainRegKeyErr));
 			}
 
 			try{	m_bVerifyHELO = Convert.ToBoolean(domainKey.GetValue("ValidateHELO", 0));} catch (System.Exception) {};
@@ -79,7 +79,7 @@ namespace IMailAPI_NET
 		{
 			if (domainKey == null)
 			{
-				throw(new IMailAppException(2));
+				throw(new IMailAppException(ErrorCode.OpenDomainRegKeyErr));
 			}
 
 			try

@@ -61,7 +61,7 @@
       {
         if(domainKey == null)
         {
-          throw new IMailAppException(2);
+          throw new IMailAppException(ErrorCode.OpenDomainRegKeyErr);
         }
 
         try
@@ -121,7 +121,7 @@
       {
         if(domainKey == null)
         {
-          throw new IMailAppException(2);
+          throw new IMailAppException(ErrorCode.OpenDomainRegKeyErr);
         }
 
         try
