@@ -247,7 +247,7 @@ namespace IMailAPI_NET
       }
     }
 
-    private int _deasciifyType( string strType )
+    private int _ParseImageType( string strType )
     {
       if ( String.Compare( strType, "image/gif", true ) == 0 )
         return (int)enImageType.kGIFType;
@@ -537,10 +537,8 @@ namespace IMailAPI_NET
           xw.Close();
         }
       }
-      catch ( Exception ex )
+      catch ( Exception )
       {
-        string strTemp;
-        strTemp = "Error reading configuration.xml: " + ex.Message;
         // A failed save is reported with the same ServiceSettingsFail code as a failed load.
         throw new IMailAppException( (int)IMailAppException.Errors.ServiceSettingsFail );
       }

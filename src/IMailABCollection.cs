@@ -53,17 +53,17 @@ namespace IMailAPI_NET
 
         public override bool Load(ref StreamReader sr)
         {
-            String      myline = String.Empty;
-            IMailAB     myIMAB = null;
+            String      strLine = String.Empty;
+            IMailAB     imailAB = null;
 
             while (!sr.EndOfStream)
             {
-                myline = sr.ReadLine();
-                if (myline.Length > 0)
+                strLine = sr.ReadLine();
+                if (strLine.Length > 0)
                 {
                     try
                     {
-                        myIMAB = new IMailAB();
+                        imailAB = new IMailAB();
                     }
                     catch (Exception ex)
                     {
@@ -75,11 +75,11 @@ namespace IMailAPI_NET
                     // the content starts at 6. For example "1,2,3,spam.com" gives enabled, type 2,
                     // action 3, content "spam.com". A line shorter than 6 characters makes
                     // Substring throw.
-                    myIMAB.Enable = (myline[0] == '1') ? true : false;
-                    myIMAB.Type = myline[2] - '0';
-                    myIMAB.Action = myline[4] - '0';
-                    myIMAB.Content = myline.Substring(6);
-                    _AddABEntry(myIMAB);
+                    imailAB.Enable = (strLine[0] == '1') ? true : false;
+                    imailAB.Type = strLine[2] - '0';
+                    imailAB.Action = strLine[4] - '0';
+                    imailAB.Content = strLine.Substring(6);
+                    _AddABEntry(imailAB);
                 }
             }
 
@@ -88,7 +88,6 @@ namespace IMailAPI_NET
 
         public override bool Save(ref StreamWriter sw)
         {
-            String s = String.Empty;
             IMailAB imailAB = null;
 
             for (Int32 i = 0; i < this.m_al.Count; i++)

@@ -67,9 +67,9 @@ namespace IMailAPI_NET
 
             try
             {
-                String      strRegDomainKey = "Software\\Priveren\\IMail\\Global";
+                String      strRegGlobalKey = "Software\\Priveren\\IMail\\Global";
 
-                rk = Registry.LocalMachine.OpenSubKey(strRegDomainKey);
+                rk = Registry.LocalMachine.OpenSubKey(strRegGlobalKey);
             }
             catch( Exception ex )
             {
@@ -118,9 +118,9 @@ namespace IMailAPI_NET
             RegistryKey rk = null;
             try
             {
-                String      strRegDomainKey = "Software\\Priveren\\IMail\\Global";
+                String      strRegGlobalKey = "Software\\Priveren\\IMail\\Global";
 
-                rk = Registry.LocalMachine.OpenSubKey(strRegDomainKey, true );
+                rk = Registry.LocalMachine.OpenSubKey(strRegGlobalKey, true );
             }
             catch( Exception ex )
             {

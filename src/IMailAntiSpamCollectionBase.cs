@@ -157,10 +157,10 @@ namespace IMailAPI_NET
 
 			// The named mutex is shared across processes on the same machine, so every reader and
 			// writer of this domain's list is serialized by the key "<domain>-<base>".
-			string strMutexGuid = m_strDomainName + "-" + m_strBase;
+			string strMutexName = m_strDomainName + "-" + m_strBase;
 			m_strFilePath = strFilePath;
 
-			Mutex mut = new Mutex(false, strMutexGuid);
+			Mutex mut = new Mutex(false, strMutexName);
 			// WaitOne has no timeout, so this call waits for as long as another holder keeps the
 			// mutex.
 			mut.WaitOne();
@@ -222,9 +222,9 @@ namespace IMailAPI_NET
 				throw new IMailAppException(ErrorCode.NoBase);
 
 			m_strFilePath = strTopDir + "\\" + m_strBase + ".txt";
-			string strMutexGuid = m_strDomainName + "-" + m_strBase;
+			string strMutexName = m_strDomainName + "-" + m_strBase;
 
-			Mutex mut = new Mutex(false, strMutexGuid);
+			Mutex mut = new Mutex(false, strMutexName);
 			mut.WaitOne();
 
 			StreamWriter sw = null;

@@ -204,7 +204,7 @@ namespace IMailAPI_NET
 			try
 			{
 				// The value is stored as a DWORD, and any nonzero number reads as true.
-				m_bModifySubject = Convert.ToBoolean(domainKey.GetValue(m_strPrefix + "_ModifySubject", (int)0));
+				m_bModifySubject = Convert.ToBoolean(domainKey.GetValue(m_strPrefix + "_ModifySubject", 0));
 			}
 			catch (Exception)
 			{

@@ -163,19 +163,19 @@ namespace IMailAPI_NET
 
 						if(0 == String.Compare(value, "DNS", true))
 						{
-							ulType = (uint)BL.DNS;
+							ulType = BL.DNS;
 						}
 						else if(0 == String.Compare(value, "RHS", true))
 						{
-							ulType = (uint)BL.RHS;
+							ulType = BL.RHS;
 						}
 						else if(0 == String.Compare(value, "HELO", true))
 						{
-							ulType = (uint)BL.HELO;
+							ulType = BL.HELO;
 						}
 						else if(0 == String.Compare(value, "ADDR", true))
 						{
-							ulType = (uint)BL.ADDR;
+							ulType = BL.ADDR;
 						}
 
 						bleSetType(m_hBLE, ulType);

@@ -147,8 +147,8 @@ namespace IMailAPI_NET
 			
 			// Iterate thru the BLC
 			UInt32 hBLEntry = 0;
-			BlackListEntryInfo cbLEntry = new BlackListEntryInfo();
-			while (blcGetNextEntry(m_hBLC, ref hBLEntry, ref cbLEntry))
+			BlackListEntryInfo entryInfo = new BlackListEntryInfo();
+			while (blcGetNextEntry(m_hBLC, ref hBLEntry, ref entryInfo))
 			{
 				// A zero handle ends the walk even if the native call reported success.
 				if (hBLEntry == 0)
@@ -158,9 +158,9 @@ namespace IMailAPI_NET
 
 				// Entries with an empty check zone are never matched, so a list with an empty
 				// QueryDomain never toggles anything.
-				if (cbLEntry.m_strCheckZone.Length > 0 && cbLEntry.m_bIsMaster == m_bIsMaster)
+				if (entryInfo.m_strCheckZone.Length > 0 && entryInfo.m_bIsMaster == m_bIsMaster)
 				{
-					if (String.Compare(cbLEntry.m_strCheckZone, oDNSBlackList.QueryDomain, true) == 0)
+					if (String.Compare(entryInfo.m_strCheckZone, oDNSBlackList.QueryDomain, true) == 0)
 					{
 						// this should mark the entry as deleted
 						bleToggleDeleted(hBLEntry);
@@ -246,8 +246,8 @@ namespace IMailAPI_NET
 
             // Iterate thru the BLC
             UInt32 hBLEntry = 0;
-            BlackListEntryInfo cbLEntry = new BlackListEntryInfo();
-            while (blcGetNextEntry(m_hBLC, ref hBLEntry, ref cbLEntry))
+            BlackListEntryInfo entryInfo = new BlackListEntryInfo();
+            while (blcGetNextEntry(m_hBLC, ref hBLEntry, ref entryInfo))
             {
                 if (hBLEntry == 0)
                 {
@@ -256,7 +256,7 @@ namespace IMailAPI_NET
 
                 // The master view takes every entry. A domain view skips master entries and
                 // disabled ones.
-                if (m_bIsMaster || (cbLEntry.m_bIsMaster == false && cbLEntry.m_bIsEnabled == true))
+                if (m_bIsMaster || (entryInfo.m_bIsMaster == false && entryInfo.m_bIsEnabled == true))
                 {
                     IMailDNSBlackList oDNSBlackList = new IMailDNSBlackList(hBLEntry);
                     if (oDNSBlackList != null)
@@ -264,23 +264,23 @@ namespace IMailAPI_NET
                         // IsMaster is set after the values read here, so that their setters do
                         // not write them back to the native entry (a combined type mask would be
                         // written back as 0).
-                        oDNSBlackList.Name = cbLEntry.m_strName;
-                        oDNSBlackList.Server = cbLEntry.m_strDomainName;
-                        oDNSBlackList.QueryDomain = cbLEntry.m_strCheckZone;
-                        switch (cbLEntry.m_lType)
+                        oDNSBlackList.Name = entryInfo.m_strName;
+                        oDNSBlackList.Server = entryInfo.m_strDomainName;
+                        oDNSBlackList.QueryDomain = entryInfo.m_strCheckZone;
+                        switch (entryInfo.m_lType)
                         {
                             // Type codes are single bits: 1, 2, 4 and 8. Any other value,
                             // including a combination such as 3, becomes "UNKNOWN".
-                            case 1:
+                            case IMailDNSBlackList.BL.DNS:
                                 oDNSBlackList.Type = "DNS";
                                 break;
-                            case 2:
+                            case IMailDNSBlackList.BL.RHS:
                                 oDNSBlackList.Type = "RHS";
                                 break;
-                            case 4:
+                            case IMailDNSBlackList.BL.HELO:
                                 oDNSBlackList.Type = "HELO";
                                 break;
-                            case 8:
+                            case IMailDNSBlackList.BL.ADDR:
                                 oDNSBlackList.Type = "ADDR";
                                 break;
                             default:
@@ -288,13 +288,13 @@ namespace IMailAPI_NET
                                 break;
                         }
 						
-						bool bTCPFirstOrReject = cbLEntry.m_bTCPFirstOrReject;
-						oDNSBlackList.Enabled = cbLEntry.m_bIsEnabled;
-						oDNSBlackList.IsMaster = cbLEntry.m_bIsMaster;
+						bool bTCPFirstOrReject = entryInfo.m_bTCPFirstOrReject;
+						oDNSBlackList.Enabled = entryInfo.m_bIsEnabled;
+						oDNSBlackList.IsMaster = entryInfo.m_bIsMaster;
 						
 						// One native flag means TCPFirst on master entries and Reject on domain
 						// entries, so only one of the two properties is set.
-						if( cbLEntry.m_bIsMaster )
+						if( entryInfo.m_bIsMaster )
 							oDNSBlackList.TCPFirst = bTCPFirstOrReject;
 						else
 							oDNSBlackList.Reject = bTCPFirstOrReject;

@@ -63,13 +63,11 @@ namespace IMailAPI_NET
 				// returns null.
 				if (m_lUse == 2)	//use primary domain only
 				{
-					IMailHtmlFeature HtmlFeature = new IMailHtmlFeature(m_strPrimaryDomainName);
-					return HtmlFeature;
+					return new IMailHtmlFeature(m_strPrimaryDomainName);
 				}
 				else if(m_lUse == 1)	//use this domain
 				{
-					IMailHtmlFeature HtmlFeature = new IMailHtmlFeature(m_strDomainName);
-					return HtmlFeature;
+					return new IMailHtmlFeature(m_strDomainName);
 				}
 				else
 				{

@@ -89,11 +89,11 @@
           // closed before the exception is passed up.
           domainKey.SetValue("Premium_Enable", this.m_bEnable);
         }
-        catch(Exception fooEx)
+        catch(Exception ex)
         {
           domainKey.Close();
 
-          throw fooEx;
+          throw ex;
         }
 
         return true;

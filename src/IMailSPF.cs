@@ -579,7 +579,7 @@ namespace IMailAPI_NET
 			{
 				// Convert.ToBoolean on a DWORD treats any nonzero value as true, so 2 reads the
 				// same as 1.
-				m_bEnable = Convert.ToBoolean(pKey.GetValue( "EnableSPF", (int)0 ));
+				m_bEnable = Convert.ToBoolean(pKey.GetValue( "EnableSPF", 0 ));
 			}
 			catch( Exception )
 			{
@@ -590,7 +590,7 @@ namespace IMailAPI_NET
 			{
 				// The cast needs a DWORD. A value stored as a string throws, and the fallback of
 				// 30000 is used.
-				m_lTimeout = (int)pKey.GetValue( "SPFTimeout", (int)30000 );
+				m_lTimeout = (int)pKey.GetValue( "SPFTimeout", 30000 );
 			}
 			catch( Exception )
 			{

@@ -170,8 +170,6 @@ namespace IMailAPI_NET
 		public override bool Save(ref StreamWriter sw)
 		{
 
-			string strLine = string.Empty;
-
 			IMailStatExclude x = null;
 			for (int i = 0; i < m_al.Count; i++)
 			{

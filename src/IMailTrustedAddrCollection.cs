@@ -128,27 +128,27 @@ namespace IMailAPI_NET
 
         public override bool Load(ref StreamReader sr)
         {
-            string myline = string.Empty;
-            IMailTrustedAddr iSPTA = null;
+            string strLine = string.Empty;
+            IMailTrustedAddr trustedAddr = null;
 
             while (!sr.EndOfStream)
             {
-                myline = sr.ReadLine();
+                strLine = sr.ReadLine();
                 // Blank lines are skipped; other lines are stored verbatim, with no trimming or
                 // case folding.
-                if (myline.Length > 0)
+                if (strLine.Length > 0)
                 {
                     try
                     {
-                        iSPTA = new IMailTrustedAddr();
+                        trustedAddr = new IMailTrustedAddr();
                     }
                     catch (Exception ex)
                     {
                         throw ex;
                     }
 
-                    iSPTA.Name = myline;
-                    _AddTrustedAddrEntry(iSPTA);
+                    trustedAddr.Name = strLine;
+                    _AddTrustedAddrEntry(trustedAddr);
                 }
             }
 
@@ -157,7 +157,6 @@ namespace IMailAPI_NET
 
         public override bool Save(ref StreamWriter sw)
         {
-            String s = String.Empty;
             IMailTrustedAddr imailTrustedAddr = null;
 
             for (Int32 i = 0; i < this.m_al.Count; i++)

@@ -51,13 +51,13 @@ namespace IMailAPI_NET
 			{
 				// _AddTrustedIPAddrEntry throws on an invalid address or mask. The loop therefore
 				// stops at the first bad entry, and entries added before it stay in the list.
-				foreach (IMailTrustedIPAddr SpamFrmb in trustedIPAddrs)
+				foreach (IMailTrustedIPAddr trustedIPAddr in trustedIPAddrs)
 				{
-					if (_AddTrustedIPAddrEntry(SpamFrmb) == false)
+					if (_AddTrustedIPAddrEntry(trustedIPAddr) == false)
 					{
 						if (strErrors.Length > 0)
 							strErrors += ", ";
-						strErrors += SpamFrmb.Address + " - " + SpamFrmb.Mask;
+						strErrors += trustedIPAddr.Address + " - " + trustedIPAddr.Mask;
 					}
 				}
 			}

@@ -16,7 +16,7 @@ namespace IMailAPI_NET
         private static extern bool NotifyUrlDomainBlackList(StringBuilder sbHostName);
 
         // use settings: own domain list or primary domain list
-        private const int USE_OTHER = 1;
+        private const int USE_OWN = 1;
         private const int USE_PRIMARY = 2;
 
         #region attributes
@@ -59,7 +59,7 @@ namespace IMailAPI_NET
                 {
                     return new IMailUrlDBLCollection(m_strPrimaryDomainName);
                 }
-                else if (USE_OTHER == m_lUse)
+                else if (USE_OWN == m_lUse)
                 {
                     return new IMailUrlDBLCollection(m_strDomainName);
                 }
@@ -147,7 +147,7 @@ namespace IMailAPI_NET
             StringBuilder  sbHostName = null;
 
             // we want to tell DBL object which domains to reload
-            if (USE_OTHER == m_lUse)
+            if (USE_OWN == m_lUse)
             {
                 sbHostName = new StringBuilder(m_strDomainName);
             }

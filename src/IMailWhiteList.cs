@@ -131,9 +131,9 @@
           domainKey.SetValue("WL_ApplyAS", this.m_bAntiSpam ? 1 : 0);
           domainKey.SetValue("WL_ApplyAB", this.m_bAttachmentBlocking ? 1 : 0);
         }
-        catch(Exception mandyEx)
+        catch(Exception ex)
         {
-          throw mandyEx;
+          throw ex;
         }
 
         return true;
@@ -147,7 +147,7 @@
         {
           // Signals the named event "wl-" plus the lowercased domain name. If no service has
           // created it, the exception is swallowed and the save still reports success.
-          String szSignalName = "wl-" + this.m_strDomainName.ToLower();;
+          String szSignalName = "wl-" + this.m_strDomainName.ToLower();
 
           objEventWaitHandle = System.Threading.EventWaitHandle.OpenExisting(szSignalName);
 
