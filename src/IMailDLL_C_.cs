@@ -39,8 +39,7 @@ namespace IMailAPI_NET
         {
             get
             {
-                string strRet = (string)Registry.GetValue(strKey, "topdir", string.Empty);
-                return strRet;
+                return (string)Registry.GetValue(strKey, "topdir", string.Empty);
             }
             set
             {
@@ -52,8 +51,7 @@ namespace IMailAPI_NET
         {
             get
             {
-                string strRet = (string)Registry.GetValue(strKey, "defhost", string.Empty);
-                return strRet;
+                return (string)Registry.GetValue(strKey, "defhost", string.Empty);
             }
             set
             {
@@ -65,8 +63,7 @@ namespace IMailAPI_NET
         {
             get
             {
-                string strRet = (string)Registry.GetValue(strKey, "HostName", string.Empty);
-                return strRet;
+                return (string)Registry.GetValue(strKey, "HostName", string.Empty);
             }
             set
             {
@@ -78,8 +75,7 @@ namespace IMailAPI_NET
         {
             get
             {
-                string strRet = (string)Registry.GetValue(strKey, "instdate", string.Empty);
-                return strRet;
+                return (string)Registry.GetValue(strKey, "instdate", string.Empty);
             }
             set
             {
@@ -91,8 +87,7 @@ namespace IMailAPI_NET
         {
             get
             {
-                string strRet = (string)Registry.GetValue(strKey, "SerialNumber", string.Empty);
-                return strRet;
+                return (string)Registry.GetValue(strKey, "SerialNumber", string.Empty);
             }
             set
             {
@@ -104,8 +99,7 @@ namespace IMailAPI_NET
         {
             get
             {
-                string strRet = (string)Registry.GetValue(strKey, "LogDir", string.Empty);
-                return strRet;
+                return (string)Registry.GetValue(strKey, "LogDir", string.Empty);
             }
             set
             {
@@ -117,8 +111,7 @@ namespace IMailAPI_NET
         {
             get
             {
-                string strRet = (string)Registry.GetValue(strKey, "SendName", string.Empty);
-                return strRet;
+                return (string)Registry.GetValue(strKey, "SendName", string.Empty);
             }
             set
             {
@@ -130,8 +123,7 @@ namespace IMailAPI_NET
         {
             get
             {
-                string strRet = (string)Registry.GetValue(strKey, "NameServer", string.Empty);
-                return strRet;
+                return (string)Registry.GetValue(strKey, "NameServer", string.Empty);
             }
             set
             {
@@ -143,8 +135,7 @@ namespace IMailAPI_NET
         {
             get
             {
-                string strRet = (string)Registry.GetValue(strKey, "SpoolDir", string.Empty);
-                return strRet;
+                return (string)Registry.GetValue(strKey, "SpoolDir", string.Empty);
             }
             set
             {
@@ -156,8 +147,7 @@ namespace IMailAPI_NET
         {
             get
             {
-                string strRet = (string)Registry.GetValue(strKey, "UsersDir", string.Empty);
-                return strRet;
+                return (string)Registry.GetValue(strKey, "UsersDir", string.Empty);
             }
             set
             {
@@ -169,8 +159,7 @@ namespace IMailAPI_NET
         {
             get
             {
-                string strRet = (string)Registry.GetValue(strKey, "WebDir", string.Empty);
-                return strRet;
+                return (string)Registry.GetValue(strKey, "WebDir", string.Empty);
             }
             set
             {
@@ -182,8 +171,7 @@ namespace IMailAPI_NET
         {
             get
             {
-                string strRet = (string)Registry.GetValue(strKey, "WebRoot", string.Empty);
-                return strRet;
+                return (string)Registry.GetValue(strKey, "WebRoot", string.Empty);
             }
             set
             {
@@ -195,8 +183,7 @@ namespace IMailAPI_NET
         {
             get
             {
-                string strRet = (string)Registry.GetValue(strKey, "Version", string.Empty);
-                return strRet;
+                return (string)Registry.GetValue(strKey, "Version", string.Empty);
             }
             set
             {
@@ -210,8 +197,7 @@ namespace IMailAPI_NET
             {
                 // The cast assumes a DWORD value. A missing key gives null and the unboxing
                 // throws; a string value throws InvalidCastException.
-                int iRet = (int) Registry.GetValue(strKey, "MaxConnect",0);
-                return iRet;
+                return (int) Registry.GetValue(strKey, "MaxConnect",0);
             }
             set
             {
@@ -225,9 +211,8 @@ namespace IMailAPI_NET
         {
             get
             {
-                int iRet = (int)Registry.GetValue(strKey, "UseMultiConnect", 0);
                 // Only a stored 1 counts as true. Any other number reads as false.
-                return iRet == 1;
+                return (int)Registry.GetValue(strKey, "UseMultiConnect", 0) == 1;
             }
             set
             {
@@ -242,8 +227,7 @@ namespace IMailAPI_NET
         {
             get
             {
-                int iRet = (int)Registry.GetValue(strKey, "ScanInstalled", 0);
-                return iRet == 1;
+                return (int)Registry.GetValue(strKey, "ScanInstalled", 0) == 1;
             }
             set
             {
@@ -258,8 +242,7 @@ namespace IMailAPI_NET
         {
             get
             {
-                int iRet = (int)Registry.GetValue(strKey, "SkipAntiSpamOnRelay", 0);
-                return iRet == 1;
+                return (int)Registry.GetValue(strKey, "SkipAntiSpamOnRelay", 0) == 1;
             }
             set
             {
@@ -274,8 +257,7 @@ namespace IMailAPI_NET
         {
             get
             {
-                string strRet = (string)Registry.GetValue(strKey, "LogAppName", string.Empty);
-                return strRet;
+                return (string)Registry.GetValue(strKey, "LogAppName", string.Empty);
             }
             set
             {
@@ -287,8 +269,7 @@ namespace IMailAPI_NET
         {
             get
             {
-                string strRet = (string)Registry.GetValue(strKey, "LogFilePrefix", string.Empty);
-                return strRet;
+                return (string)Registry.GetValue(strKey, "LogFilePrefix", string.Empty);
             }
             set
             {
@@ -300,8 +281,7 @@ namespace IMailAPI_NET
         {
             get
             {
-                string strRet = (string)Registry.GetValue(strKey, "LogHost", string.Empty);
-                return strRet;
+                return (string)Registry.GetValue(strKey, "LogHost", string.Empty);
             }
             set
             {
@@ -313,8 +293,7 @@ namespace IMailAPI_NET
         {
             get
             {
-                string strRet = (string)Registry.GetValue(strKey, "GateHost", string.Empty);
-                return strRet;
+                return (string)Registry.GetValue(strKey, "GateHost", string.Empty);
             }
             set
             {
@@ -387,8 +366,7 @@ namespace IMailAPI_NET
         {
             get
             {
-                int iRet = (int)Registry.GetValue(strKey, "BlockRuleHdr", 0);
-                return iRet == 1;
+                return (int)Registry.GetValue(strKey, "BlockRuleHdr", 0) == 1;
             }
             set
             {
@@ -402,8 +380,7 @@ namespace IMailAPI_NET
         {
             get
             {
-                int iRet = (int)Registry.GetValue(strKey, "RequireCramMD5", 0);
-                return iRet == 1;
+                return (int)Registry.GetValue(strKey, "RequireCramMD5", 0) == 1;
             }
             set
             {
@@ -556,12 +533,12 @@ namespace IMailAPI_NET
 				throw(new IMailAppException(ErrorCode.OpenDomainRegKeyErr));
 			}
 			
-			string strCFFile = string.Empty;
+			string strMsgFile = string.Empty;
 			try
 			{
 				// A missing TopDir value makes GetValue return null, and the resulting exception
 				// closes the key before rethrowing.
-				strCFFile = aCurrentKey.GetValue("TopDir").ToString() + "\\ab-message.txt";
+				strMsgFile = aCurrentKey.GetValue("TopDir").ToString() + "\\ab-message.txt";
 			}
 			catch (Exception ex)
 			{
@@ -569,7 +546,7 @@ namespace IMailAPI_NET
 				throw ex;
 			}
 			aCurrentKey.Close();
-			string strCF = m_strABMsgHeader + m_strMessage;
+			string strMsgText = m_strABMsgHeader + m_strMessage;
 			// Named mutex shared with OnSuccessfulLoad, so a read never sees a half-written file.
 			// The name is case-sensitive, so callers must spell the domain the same way.
 			string strMutex = m_strDomainName + "-abmsg";
@@ -581,8 +558,8 @@ namespace IMailAPI_NET
             // released even when the write fails.
             try
             {
-                using (StreamWriter strm = File.CreateText(strCFFile))
-                    strm.Write(strCF);
+                using (StreamWriter strm = File.CreateText(strMsgFile))
+                    strm.Write(strMsgText);
             }
             finally
             {
@@ -591,7 +568,7 @@ namespace IMailAPI_NET
             }
 
 
-            EventWaitHandle hcfr = null;
+            EventWaitHandle abEvent = null;
 			try
 			{
 				// The event name is lower-cased, unlike the mutex name. A listener must create the
@@ -599,16 +576,16 @@ namespace IMailAPI_NET
 				string strEvent = "abhi-" + m_strDomainName.ToLower();
                 // OpenExisting throws when no listener has created the event. The empty catch
                 // makes the notification optional, and the save still returns true.
-                hcfr = EventWaitHandle.OpenExisting(strEvent);
-                hcfr.Set();
+                abEvent = EventWaitHandle.OpenExisting(strEvent);
+                abEvent.Set();
 
 			}
 			catch (Exception)
 			{
 			}
-			if (hcfr != null)
+			if (abEvent != null)
 			{
-				hcfr.Close();
+				abEvent.Close();
 			}
 
 			return true;
@@ -707,8 +684,8 @@ namespace IMailAPI_NET
 				throw(new IMailAppException(ErrorCode.NoTopDir));
 			}
 
-            string strCFFile = m_strTopDir + "\\ab-message.txt";
-            if (!File.Exists(strCFFile))
+            string strMsgFile = m_strTopDir + "\\ab-message.txt";
+            if (!File.Exists(strMsgFile))
             {
                 m_strMessage = m_strABMsgBody;
             }
@@ -719,7 +696,7 @@ namespace IMailAPI_NET
                  byte[] byaData = null;
                  try
                  {
-                     FileInfo aFinfo = new FileInfo(strCFFile);
+                     FileInfo aFinfo = new FileInfo(strMsgFile);
                      if (aFinfo != null)
                      {
                          // The buffer holds only the body. A file shorter than the header makes
@@ -747,7 +724,7 @@ namespace IMailAPI_NET
 
                      aMutex = new Mutex(false, strMutex);
                      aMutex.WaitOne();
-                     fs = File.Open(strCFFile, FileMode.Open, FileAccess.Read);
+                     fs = File.Open(strMsgFile, FileMode.Open, FileAccess.Read);
                      // Skips the header bytes written by SaveMessage. This assumes the header was
                      // written as single-byte characters with no byte-order mark.
                      fs.Seek(m_strABMsgHeader.Length, SeekOrigin.Begin);
