@@ -99,7 +99,6 @@ namespace IMailAPI_NET
 			set
 			{
 				m_bEnable = value;
-				return;
 			}
 		}
 
@@ -116,7 +115,6 @@ namespace IMailAPI_NET
 			set
 			{
 				m_lTimeout = value;
-				return;
 			}
 		}
 
@@ -133,7 +131,6 @@ namespace IMailAPI_NET
 			set
 			{
 				m_lTryCount = value;
-				return;
 			}
 		}
 
@@ -1501,7 +1498,6 @@ namespace IMailAPI_NET
 			set
 			{
 				m_strDomainName = value;
-				return;
 			}
 		}
 	}
