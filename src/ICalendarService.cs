@@ -24,8 +24,8 @@ namespace IMailAPI_NET
 
 			myController = new ServiceController("IWebCal");
 
-			nPort               = (uint) ini.IniReadInt("options", "WEBCALENDARPORT", 8484);
-			nSSLPort            = (uint) ini.IniReadInt("options", "WEBCALENDARSSLPORT", 8485);
+			nPort               = ini.IniReadInt("options", "WEBCALENDARPORT", 8484);
+			nSSLPort            = ini.IniReadInt("options", "WEBCALENDARSSLPORT", 8485);
 
 			string strTemp      = ini.IniReadValue("options", "EnableSSL");
 			// EnableSSL defaults to on, and only an exact "0" turns it off. The other flags
@@ -46,8 +46,8 @@ namespace IMailAPI_NET
 			// May be null when the key is missing. Save writes it back unchanged.
 			sWebFileDirectory = ini.IniReadValue("options", "WEBDOCS");
 
-			iMaxWorkThreads = (uint) ini.IniReadInt("options", "MaxWorkThreads", 64);
-			iThreadCheckTime = (uint) ini.IniReadInt("options", "PoolThreadCheckTime", 10);
+			iMaxWorkThreads = ini.IniReadInt("options", "MaxWorkThreads", 64);
+			iThreadCheckTime = ini.IniReadInt("options", "PoolThreadCheckTime", 10);
 
 			strTemp = ini.IniReadValue("options", "WebIgnoreSourceAddress");
 			bIgnoreSourceAddress = false;

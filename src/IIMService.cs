@@ -25,7 +25,6 @@ namespace IMailAPI_NET
 		public override void Save()
 		{
 			// Nothing is saved; the service properties are left unchanged.
-			return;
 		}
 		/// <summary>
 		/// Overrides the callback that sets the service

@@ -34,11 +34,11 @@ namespace IMailAPI_NET
 
 			public int CompareTo(object obj)
 			{
-				IPRecord obj2 = (IPRecord) obj;
+				IPRecord other = (IPRecord) obj;
 
 				// The arguments are reversed, so the order is descending by the IP text, not
 				// numerically.
-				return String.Compare(obj2.IP.ToString(),this.IP.ToString(),true);
+				return String.Compare(other.IP.ToString(),this.IP.ToString(),true);
 
 			}
 			#endregion
@@ -234,17 +234,17 @@ namespace IMailAPI_NET
 				{
 					br = new BinaryReader(fs);
 
-					uiVersion = (uint) br.ReadUInt32();
-					uiLocked = (uint) br.ReadUInt32();		
-					uiLockFlags = (uint) br.ReadUInt32();	
-					uiGrant = (uint) br.ReadUInt32();			
-					uiSize = (uint) br.ReadUInt32();
+					uiVersion = br.ReadUInt32();
+					uiLocked = br.ReadUInt32();		
+					uiLockFlags = br.ReadUInt32();	
+					uiGrant = br.ReadUInt32();			
+					uiSize = br.ReadUInt32();
 
 					// In the old format size counts twice the entries plus terminators, and a zero
 					// IP ends the list early.
-					uint nInterations = (mbUseOldFormat) ? uiSize / 2 : uiSize;
+					uint nIterations = (mbUseOldFormat) ? uiSize / 2 : uiSize;
 
-					for (uint i = 1; i <= nInterations; i++)
+					for (uint i = 1; i <= nIterations; i++)
 					{
 						try
 						{
@@ -265,7 +265,7 @@ namespace IMailAPI_NET
 							// Reads in an integer IP
 							ir.IP = new IPAddress(ui);
 							// Reads in an integer Mask
-							ui = (uint) br.ReadUInt32();
+							ui = br.ReadUInt32();
 
 							ir.Mask = new IPAddress(ui);
 
@@ -273,7 +273,7 @@ namespace IMailAPI_NET
 							{
 								// Reads in an integer Expire Date Time: seconds since 1970 (UTC), 0 for
 								// none.
-								ui = (uint) br.ReadUInt32();
+								ui = br.ReadUInt32();
 
 								ir.Expires = (ui == 0) ? new DateTime() : Epoch.AddSeconds(ui).ToLocalTime();
 

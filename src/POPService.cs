@@ -30,7 +30,7 @@ namespace IMailAPI_NET
 				// casts throw if a value was written as another kind.
 				this.bEnableSSL = (int) Registry.GetValue(rk, "EnableSSLListener", 0) == 1;
 				this.bEnableTLS = (int) Registry.GetValue(rk, "EnableTLS", 0) == 1;
-				strHelloMessage = (string) (string) Registry.GetValue(rk, "HelloMsg", "");
+				strHelloMessage = (string) Registry.GetValue(rk, "HelloMsg", "");
 				nSSLPort = (int) Registry.GetValue(rk, "SSLPort", 995);
 				nLogLevel = (LOGTYPE) Registry.GetValue(rk, "LogLevel", 0);
 				nFlags = (int) Registry.GetValue(rk, "POP3Flags", 0);

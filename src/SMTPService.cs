@@ -160,20 +160,20 @@ namespace IMailAPI_NET
 
                 // The default of 1 means that when the value is absent, Relay reads back as
                 // NoRelay, whatever SMTPFlags holds.
-                bNoRelayLocal = (int)Microsoft.Win32.Registry.GetValue(rk, "NoRelayLocal", (int)1) == 1;
-                bRelayLocalOnly = (int)Microsoft.Win32.Registry.GetValue(rk, "RelayLocalOnly", (int)0) == 1;
-                bRelayUsersOnly = (int)Microsoft.Win32.Registry.GetValue(rk, "RelayUsersOnly", (int)0) == 1;
+                bNoRelayLocal = (int)Microsoft.Win32.Registry.GetValue(rk, "NoRelayLocal", 1) == 1;
+                bRelayLocalOnly = (int)Microsoft.Win32.Registry.GetValue(rk, "RelayLocalOnly", 0) == 1;
+                bRelayUsersOnly = (int)Microsoft.Win32.Registry.GetValue(rk, "RelayUsersOnly", 0) == 1;
 
                 // This one value carries several independent settings as bits. DenyHackAttempt,
                 // AllowRemoteMailGroups, AllowRemoteViewGroups and Relay each read or change only
                 // their own bit.
                 nFlags = (int)Microsoft.Win32.Registry.GetValue(rk, "SMTPFlags", DEFAULT_FLAGS);
-                nLogType = (int)Microsoft.Win32.Registry.GetValue(rk, "LogLevel", (int)0);
+                nLogType = (int)Microsoft.Win32.Registry.GetValue(rk, "LogLevel", 0);
                 
-                bDebugLog = (int)Microsoft.Win32.Registry.GetValue(rk, "Debug", (int)0) == 1;
-                bVerboseLog = (int)Microsoft.Win32.Registry.GetValue(rk, "Verbose", (int)0) == 1;
+                bDebugLog = (int)Microsoft.Win32.Registry.GetValue(rk, "Debug", 0) == 1;
+                bVerboseLog = (int)Microsoft.Win32.Registry.GetValue(rk, "Verbose", 0) == 1;
 
-                nSSLPort = (int)Microsoft.Win32.Registry.GetValue(rk, "SSLPort", (int)0);
+                nSSLPort = (int)Microsoft.Win32.Registry.GetValue(rk, "SSLPort", 0);
                 bEnableSSL = (int)Microsoft.Win32.Registry.GetValue(rk, "EnableSSLListener", 0) == 1;
                 bEnableTLS = (int)Microsoft.Win32.Registry.GetValue(rk, "EnableTLS", 0) == 1;
                 nMaxInvalidRecips = (int)Microsoft.Win32.Registry.GetValue(rk, "MaxInvalidRCPTsPerSession", 0);

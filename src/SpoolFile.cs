@@ -385,24 +385,24 @@ namespace IMailAPI_NET
 
 				sr = File.OpenText(strPath);
 
-				string temp;
+				string strLine;
 				string strNextRecipientPrefix = "";
 
-				while((temp = sr.ReadLine()) != null)
+				while((strLine = sr.ReadLine()) != null)
 				{
-					if(temp.Length <= 0)
+					if(strLine.Length <= 0)
 						continue;
 
-					char cType = temp[0];
+					char cType = strLine[0];
 
 					switch(cType)
 					{
 						case 'E':
-							strEnv = temp.Substring(1);
+							strEnv = strLine.Substring(1);
 							break;
 						case 'O':
 							// Numeric fields that fail to parse become 0.
-							int.TryParse(temp.Substring(1), out nRenames);
+							int.TryParse(strLine.Substring(1), out nRenames);
 							break;
 						case 'N':
 							// The prefix applies only to the next 'R' line, keeping
@@ -410,57 +410,57 @@ namespace IMailAPI_NET
 							// the first ':' is used, or the whole rest of the line when there is
 							// none.
 							int nPos;
-							if ((nPos = temp.IndexOf(':')) >= 0 )
-								strNextRecipientPrefix = temp.Substring(nPos + 1);
+							if ((nPos = strLine.IndexOf(':')) >= 0 )
+								strNextRecipientPrefix = strLine.Substring(nPos + 1);
 							else
-								strNextRecipientPrefix = temp.Substring(1);
+								strNextRecipientPrefix = strLine.Substring(1);
 							break;
 						case 'V':
 							int nTmp;
-							int.TryParse(temp.Substring(1), out nTmp);
+							int.TryParse(strLine.Substring(1), out nTmp);
 							bAVScanned = (nTmp == 1);
 							break;
 						case 'X':
-							int.TryParse(temp.Substring(1), out nTmp);
+							int.TryParse(strLine.Substring(1), out nTmp);
 							bASScanned = (nTmp == 1);
 							break;
 						case 'Y':
-							int.TryParse(temp.Substring(1), out nTmp);
+							int.TryParse(strLine.Substring(1), out nTmp);
 							bABScanned = (nTmp == 1);
 							break;
 						case 'Q':
-							strBodyFile = temp.Substring(1);
+							strBodyFile = strLine.Substring(1);
 							break;
 						case 'A':
-							strAuthedUser = temp.Substring(1);
+							strAuthedUser = strLine.Substring(1);
 							break;
 						case 'S':
-							strSender = temp.Substring(1);
+							strSender = strLine.Substring(1);
 							strSender = strSender.TrimEnd('>');
 							strSender = strSender.TrimStart('<');
 							break;
 						case 'H':
-							strHost = temp.Substring(1);
+							strHost = strLine.Substring(1);
 							break;
 						case 'T':
-							int.TryParse(temp.Substring(1), out nTries);
+							int.TryParse(strLine.Substring(1), out nTries);
 							break;
 						case 'R':
-							RecipientArray.Add(temp.Substring(1));
+							RecipientArray.Add(strLine.Substring(1));
 							XRecipientArray.Add(strNextRecipientPrefix);
 							strNextRecipientPrefix = "";
 							break;
 						case 'Z':
-							RuleRecipients.Add(temp.Substring(1));
+							RuleRecipients.Add(strLine.Substring(1));
 							break;
 						case 'L':
-							strList = temp.Substring(1);
+							strList = strLine.Substring(1);
 							break;
 						case 'B':
-							strRemoteIP = temp.Substring(1);
+							strRemoteIP = strLine.Substring(1);
 							break;
 						case 'U':
-							strHELO = temp.Substring(1);
+							strHELO = strLine.Substring(1);
 							break;
 						default:
 							break;
