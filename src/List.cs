@@ -108,7 +108,7 @@ namespace IMailAPI_NET
         private bool bEnableDigestSeparator;
         private bool bEnableDigestTrailer;
         private bool bEnableHeader;
-        private bool bEnableHeadersTrialersDigestPosting;
+        private bool bEnableHeadersTrailersDigestPosting;
         private bool bEnableSubjectMods;
         private bool bEnableSubjectUnsubs;
         private bool bEnableTrailer;
@@ -234,7 +234,7 @@ namespace IMailAPI_NET
             bEnableDigestSeparator=(int)Registry.GetValue(strKey, "EnableDigestSeparator", 0) == 1;
             bEnableDigestTrailer=(int)Registry.GetValue(strKey, "EnableDigestTrailer", 0) == 1;
             bEnableHeader=(int)Registry.GetValue(strKey, "EnableHeader", 0) == 1;
-            bEnableHeadersTrialersDigestPosting = (int)Registry.GetValue(strKey, "EnableHeadersTrailersForDigestPostings", 0) == 1;
+            bEnableHeadersTrailersDigestPosting = (int)Registry.GetValue(strKey, "EnableHeadersTrailersForDigestPostings", 0) == 1;
             bEnableSubjectMods=(int)Registry.GetValue(strKey, "EnableSubjectMods", 0) == 1;
             bEnableSubjectUnsubs=(int)Registry.GetValue(strKey, "EnableSubjectUnsubscribes", 0) == 1;
             bEnableTrailer=(int)Registry.GetValue(strKey, "EnableTrailer", 0) == 1;
@@ -614,7 +614,7 @@ namespace IMailAPI_NET
             Registry.SetValue(strKey, "EnableDigestSeparator", bEnableDigestSeparator, RegistryValueKind.DWord);
             Registry.SetValue(strKey, "EnableDigestTrailer", bEnableDigestTrailer, RegistryValueKind.DWord);
             Registry.SetValue(strKey, "EnableHeader", bEnableHeader, RegistryValueKind.DWord);
-            Registry.SetValue(strKey, "EnableHeadersTrailersForDigestPostings", bEnableHeadersTrialersDigestPosting, RegistryValueKind.DWord);
+            Registry.SetValue(strKey, "EnableHeadersTrailersForDigestPostings", bEnableHeadersTrailersDigestPosting, RegistryValueKind.DWord);
             Registry.SetValue(strKey, "EnableSubjectMods", bEnableSubjectMods, RegistryValueKind.DWord);
             Registry.SetValue(strKey, "EnableSubjectUnsubscribes", bEnableSubjectUnsubs, RegistryValueKind.DWord);
             Registry.SetValue(strKey, "EnableTrailer", bEnableTrailer, RegistryValueKind.DWord);
@@ -1489,11 +1489,11 @@ namespace IMailAPI_NET
         {
             get
             {
-                return (bEnableHeadersTrialersDigestPosting);
+                return (bEnableHeadersTrailersDigestPosting);
             }
             set
             {
-                bEnableHeadersTrialersDigestPosting = value;
+                bEnableHeadersTrailersDigestPosting = value;
             }
         }
 

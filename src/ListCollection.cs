@@ -120,11 +120,11 @@ namespace IMailAPI_NET
 		{
 			get 
 			{
-				foreach(List dd in ListArray)
+				foreach(List list in ListArray)
 				{
-					if(String.Compare(dd.Name, strName, true) == 0)
+					if(String.Compare(list.Name, strName, true) == 0)
 					{
-						return dd;
+						return list;
 					}
 				}
 				return null;

@@ -24,11 +24,8 @@ namespace IMailAPI_NET
 
         public ListSettings(string strDomain)
         {
-            String strBasedir;
             String strSyntaxName;
-            String strSyntaxStr;
             String strNoListName;
-            String strNoListStr;
             String strKeyLoc;
             DomainData dd;
             StringBuilder strb;

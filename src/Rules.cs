@@ -182,7 +182,7 @@ namespace IMailAPI_NET
 
 		private void Parse()
 		{
-			int nTmp1,nTmp2;
+			int nConditionsStart,nConditionsEnd;
 			int nBracket=0;
 
 			int nIndex = 0;
@@ -211,35 +211,35 @@ namespace IMailAPI_NET
 				if(nIndex >0)
 				{
 					strName = strRule.Substring(1,nIndex-1);
-					nTmp1 = nIndex+1;
+					nConditionsStart = nIndex+1;
 				}
 				else
 				{
-					nTmp1 = 0;
+					nConditionsStart = 0;
 				}
 			}
 			else
 			{
 				strName = "";
-				nTmp1 = 0;
+				nConditionsStart = 0;
 			}
 			
 			nIndex = strRule.LastIndexOf(':');
 			// A ':' at index 0, one inside the name, or none, means no destination; the conditions
 			// are then empty and the rule is invalid.
-			if(nIndex > 0 && nIndex >= nTmp1)
+			if(nIndex > 0 && nIndex >= nConditionsStart)
 			{
 				strDestination = strRule.Substring(nIndex+1);
 				UpdateDestination(strDestination);
-				nTmp2 = nIndex;
+				nConditionsEnd = nIndex;
 			}
 			else {
 				strDestination = "";
-				nTmp2 = nTmp1;	
+				nConditionsEnd = nConditionsStart;	
 			}
 			bool bDone=false;
 			bValid = true;
-			string strThisPart = strRule.Substring(nTmp1,nTmp2-nTmp1);
+			string strThisPart = strRule.Substring(nConditionsStart,nConditionsEnd-nConditionsStart);
 			strConditionsAll = strThisPart;
 			if(strThisPart.Length < 1)
 			{
@@ -261,7 +261,7 @@ namespace IMailAPI_NET
 				}
 				else
 				{
-					string strTmp;
+					string strCondition;
 
 					int nRealStart;
 					int nAndSetting = strThisPart.IndexOf("!AND!",0);
@@ -274,18 +274,18 @@ namespace IMailAPI_NET
 					// At 0 a connector leads the text and the next pass handles it.
 					if(nRealStart > 0)
 					{
-						strTmp = strThisPart.Substring(0,nRealStart);
+						strCondition = strThisPart.Substring(0,nRealStart);
 					}
 					else
 					{
-						strTmp = strThisPart;
+						strCondition = strThisPart;
 					}
 					if(nRealStart>0)
 					{
 						strThisPart = strThisPart.Substring(nRealStart);
 					}
 
-					if(strTmp.Length < 1)
+					if(strCondition.Length < 1)
 					{
 						bDone = true;
 					}
@@ -295,21 +295,21 @@ namespace IMailAPI_NET
 						// Condition text is a field letter, an optional '!' for "does not
 						// contain", a type character ('=' means match case), then the text to
 						// search for.
-						AddSearchFromElement(ref cEle,strTmp[0]);
-						if(strTmp.Length > 1)
+						AddSearchFromElement(ref cEle,strCondition[0]);
+						if(strCondition.Length > 1)
 						{
-							if(strTmp[1] == '!')
+							if(strCondition[1] == '!')
 							{
-								if(strTmp.Length > 2)
+								if(strCondition.Length > 2)
 								{
-									AddSearchTypeElement(ref cEle,strTmp[2],true);
-									AddSearchTextElement(ref cEle,strTmp.Substring(3));
+									AddSearchTypeElement(ref cEle,strCondition[2],true);
+									AddSearchTextElement(ref cEle,strCondition.Substring(3));
 								}
 							}
 							else
 							{
-								AddSearchTypeElement(ref cEle,strTmp[1],false);
-								AddSearchTextElement(ref cEle,strTmp.Substring(2));
+								AddSearchTypeElement(ref cEle,strCondition[1],false);
+								AddSearchTextElement(ref cEle,strCondition.Substring(2));
 							}
 						}
 						ElementArray.Add(cEle);

@@ -40,10 +40,6 @@ namespace IMailAPI_NET
 			return RulesArray.Count-1;
 		}
 		public int AddRule(Rules cRule) {
-			// This name is built but never given to cRule.
-			System.Text.StringBuilder buf = new System.Text.StringBuilder();
-			buf.Append("Rule ");
-			buf.Append(RulesArray.Count+1);
 			RulesArray.Add(cRule);
 			return RulesArray.Count - 1;
 		}
