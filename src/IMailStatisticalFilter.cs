@@ -59,7 +59,7 @@ namespace IMailAPI_NET
 
 		public override bool Load(ref RegistryKey domainKey){
 			if (domainKey == null){
-				throw new IMailAppException(2);
+				throw new IMailAppException(ErrorCode.OpenDomainRegKeyErr);
 			}
 			try{
 				// A leftover SF_Enabled value takes precedence over SF_Use; once read, it is moved
@@ -89,7 +89,7 @@ namespace IMailAPI_NET
 
 		public override bool Save(ref RegistryKey domainKey){
 			if (domainKey == null){
-				throw new IMailAppException(2);
+				throw new IMailAppException(ErrorCode.OpenDomainRegKeyErr);
 			}
 			try{
 				domainKey.SetValue("SF_Use", m_lUse);

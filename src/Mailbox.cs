@@ -347,8 +347,7 @@ namespace IMailAPI_NET{
 				sb.Append("|");
 			}
 
-			bool res = (MbxDeleteMessages(strFullPath, sb, bByUIDL) > 0);
-			return res;
+			return (MbxDeleteMessages(strFullPath, sb, bByUIDL) > 0);
 		}
 
 		/// <summary>

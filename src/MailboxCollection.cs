@@ -393,13 +393,13 @@ namespace IMailAPI_NET
 		private string RenameInboxMailbox(string strFile)
 		{
 			// The new name keeps the path as it is and drops the ".mbx", matched in any case.
-			string strLowerFile = strFile.Substring(0,strFile.ToLower().LastIndexOf(".mbx"));
+			string strFileStem = strFile.Substring(0,strFile.ToLower().LastIndexOf(".mbx"));
 			bool bFoundName = false;
 			int i=1;
 			while(bFoundName == false)
 			{
 				// Tries inbox1.mbx, inbox2.mbx and so on until a free name is found.
-				string strNewFile = strLowerFile + i.ToString() + ".mbx";
+				string strNewFile = strFileStem + i.ToString() + ".mbx";
 				if(File.Exists(strNewFile))
 				{
 					i++;
